@@ -1,0 +1,345 @@
+using System;
+
+namespace SelsaFen.Droid.Services
+{
+  using System.Collections.Generic;
+  using System.Linq;
+  using System.Net;
+  using System.Threading.Tasks;
+
+  using SelsaFen.Enums;
+  using SelsaFen.Extensions;
+  using SelsaFen.Helpers;
+  using SelsaFen.Interfaces;
+  using SelsaFen.Views.HybridWebBrowser;
+
+  using Xamarin.Forms;
+
+  using Debug = System.Diagnostics.Debug;
+
+  public class CookieCollectionService : ICookieCollectionService
+  {
+    private readonly object _preLock = new object();
+
+    public List<Cookie> GetCookieCollection(string url)
+    {
+      try
+      {
+        throw new NotImplementedException();
+      }
+      catch( Exception e )
+      {
+        RollbarHelper.SendRollbarData( e , null , Rollbar.ErrorLevel.Error );
+        return null;
+      }
+    }
+
+    public async Task RemoveAuthorizationCookieData()
+    {
+      try
+      {
+        AppMenuData.IsAuthenticated = false;
+        AppMenuData.FirstName = string.Empty;
+        List<Cookie> newCookieContainer = CookieHelper.GetAllCookies(ApiRequest.MyCookieContainer);
+        ApiRequest.MyCookieContainer = new CookieContainer();
+        Android.Webkit.CookieManager.Instance.RemoveAllCookie();
+
+        foreach( Cookie c in newCookieContainer )
+        {
+          if (App.RemoveSessionCookieNameList.Contains(c.Name.Trim().ToLower())) continue;
+          ApiRequest.MyCookieContainer.Add( c );
+          Android.Webkit.CookieManager.Instance.SetCookie(App.BaseCookieDomain, c.ToString());
+        }
+        CookieHelper.RemoveAllSessionDataFromLocalStorage();
+        Android.Webkit.CookieManager.Instance.Flush();
+
+        CreateDisplayCookies();
+      }
+      catch( Exception e )
+      {
+        RollbarHelper.SendRollbarData( e , null , Rollbar.ErrorLevel.Error );
+      }
+    }
+
+    public void SyncCookiesFromNativeToApi()
+    {
+      try
+      {
+        lock( _preLock )
+        {
+          SyncCookies( SyncTypeEnum.UpdateApi );
+        }
+      }
+      catch( Exception e )
+      {
+        RollbarHelper.SendRollbarData( e , null , Rollbar.ErrorLevel.Error );
+      }
+    }
+
+    public void SyncCookiesFromApiToNative()
+    {
+      try
+      {
+        lock( _preLock )
+        {
+          SyncCookies( SyncTypeEnum.UpdateNative );
+        }
+      }
+      catch( Exception e )
+      {
+        RollbarHelper.SendRollbarData( e , null , Rollbar.ErrorLevel.Error );
+      }
+    }
+
+    public void CreateDisplayCookies()
+    {
+      try
+      {
+        CookieContainer myCookieContainer = ApiRequest.MyCookieContainer;
+        Cookie cIsMobile = new Cookie();
+        cIsMobile.Name = "isMobile";
+        cIsMobile.Value = "1";
+        cIsMobile.Domain = App.BaseCookieDomain;
+        myCookieContainer.Add( cIsMobile );
+
+        ApiRequest.MyCookieContainer.Add( new Cookie { Name = "XAPP-PLATFORM-SUBDOMAIN" , Value = "m" , Domain = App.BaseCookieDomain } );
+        ApiRequest.MyCookieContainer.Add( new Cookie { Name = "XAPP-DEVICE-ID" , Value = Plugin.DeviceInfo.CrossDeviceInfo.Current.Id , Domain = App.BaseCookieDomain } );
+        ApiRequest.MyCookieContainer.Add( new Cookie { Name = "XAPP-MOBILE-APP" , Value = "A6DCEF8C-0B23-4D94-AE57-93864EE54B19" , Domain = App.BaseCookieDomain } );
+
+      }
+      catch( Exception e )
+      {
+        RollbarHelper.SendRollbarData( e , null , Rollbar.ErrorLevel.Error );
+      }
+    }
+
+    public void SetCookie(Cookie cookie)
+    {
+      try
+      {
+        if ( !string.IsNullOrEmpty( cookie.Name ) )
+        {
+          if (string.IsNullOrEmpty(cookie.Domain))
+          {
+            cookie.Domain = App.BaseCookieDomain;
+          }
+          ApiRequest.MyCookieContainer.Add(cookie);
+          Android.Webkit.CookieManager.Instance.SetCookie(App.BaseCookieDomain, cookie.ToString());
+          Android.Webkit.CookieManager.Instance.Flush();
+        }
+      }
+      catch( Exception e )
+      {
+        RollbarHelper.SendRollbarData( e , null , Rollbar.ErrorLevel.Error );
+      }
+    }
+
+    private static Cookie FixCookie( Cookie c)
+    {
+      try
+      {
+        c.Discard = true;
+        c.Expired = true;
+        c.Expires = DateTime.Now.AddDays( -1 );
+        c.Name = c.Name.Trim();
+
+        if ( c.Domain.ToLower().Contains(App.BaseDomain))
+        {
+          c.Domain = App.BaseCookieDomain;
+        }
+      }
+      catch( Exception e )
+      {
+        RollbarHelper.SendRollbarData( e , null , Rollbar.ErrorLevel.Error );
+      }
+
+      return c;
+    }
+
+    public void CreateSessionCookies()
+    {
+      try
+      {
+        var props = Application.Current.Properties;
+        if ( props != null )
+        {
+          foreach ( var pc in props )
+          {
+            if(string.IsNullOrEmpty(pc.Key)) continue;
+            var val = pc.Value == null ? null : pc.Value.ToString();
+            if (string.IsNullOrEmpty(val)) continue;
+            if ( !App.SessionCookieNameList.Contains( pc.Key.ToLower() ) ) continue;
+            var cookie = new Cookie( pc.Key , pc.Value.ToString() , "/" , App.BaseCookieDomain );
+            SetCookie( cookie );
+          }
+        }
+      }
+      catch( Exception e )
+      {
+        RollbarHelper.SendRollbarData( e , null , Rollbar.ErrorLevel.Error );
+      }
+    }
+
+    private static void SyncCookies( SyncTypeEnum updateSyncType )
+    {
+      try
+      {
+        List<Cookie> cookieCollection = CookieHelper.GetAllCookies(ApiRequest.MyCookieContainer);
+
+        //sync cookies with domain baseCookieDomain
+        foreach ( Cookie c in cookieCollection )
+        {
+          var cc = cookieCollection.Where( cookie => cookie.Name.Trim().ToLower() == c.Name.Trim().ToLower() ).ToList();
+          c.Name = c.Name.Trim();
+          if ( c.Domain.ToLower().Contains( App.BaseDomain ) )
+            c.Domain = App.BaseCookieDomain;
+
+          var cFinal = new Cookie(c.Name.Trim(), c.Value)
+          {
+            Expires = DateTime.Now.AddYears(1),
+            Discard = false,
+            Expired = false,
+            Domain = App.BaseCookieDomain
+          };
+
+          if (App.SessionCookieNameList.Contains(cFinal.Name.ToLower().Trim()))
+          {
+            Application.Current.Properties[cFinal.Name.Trim()] = cFinal.Value;
+            Application.Current.SavePropertiesAsync().ConfigureAwait(false);
+          }
+
+          foreach ( Cookie cx in cc )
+          {
+            var cy = FixCookie( cx );
+            ApiRequest.MyCookieContainer.Add( cy );
+          }
+
+          if (!App.AllowedCookiesDomainList.Any( allowed => allowed.Contains( cFinal.Domain.ToLower() ) ))
+          {
+            cFinal = FixCookie(cFinal);
+          }
+
+          ApiRequest.MyCookieContainer.Add( cFinal );
+         
+          if ( updateSyncType != SyncTypeEnum.UpdateNative )
+          {
+            continue;
+          }
+
+          Android.Webkit.CookieManager.Instance.SetCookie(App.BaseCookieDomain, cFinal.ToString());
+        }
+
+        string s = Android.Webkit.CookieManager.Instance.GetCookie(App.BaseCookieDomain);
+        List<Cookie> cookieCollection2 = CookieHelper.GetAllCookiesFromHeader(s, App.BaseCookieDomain, false);
+
+        foreach ( Cookie c2 in cookieCollection2 )
+        {
+          var cc2 = cookieCollection2.Where( cookie => cookie.Name.Trim().ToLower() == c2.Name.Trim().ToLower() ).ToList();
+          if ( c2.Domain.ToLower().Contains( App.BaseDomain ) )
+            c2.Domain = App.BaseCookieDomain;
+
+          var cFinal = new Cookie( c2.Name.Trim() , c2.Value ) 
+          {
+            Expires = DateTime.Now.AddYears( 1 ),
+            Discard=false,
+            Expired=false,
+            Domain=App.BaseCookieDomain
+          };
+
+          foreach ( Cookie cx2 in cc2 )
+          {
+            var cy2 = FixCookie( cx2 );
+            Android.Webkit.CookieManager.Instance.SetCookie( App.BaseCookieDomain , cy2.ToString() );
+          }
+
+          if ( !App.AllowedCookiesDomainList.Any( allowed => allowed.Contains( cFinal.Domain.ToLower() ) ) )
+          {
+            cFinal = FixCookie( cFinal );
+          }
+
+          Android.Webkit.CookieManager.Instance.SetCookie( App.BaseCookieDomain, cFinal.ToString());
+          if ( updateSyncType != SyncTypeEnum.UpdateApi )
+          {
+            continue;
+          }
+
+          try
+          {
+            ApiRequest.MyCookieContainer.Add(cFinal);
+          }
+          catch( Exception err )
+          {
+            if ( cFinal != null && cFinal.Name != null && cFinal.Value != null )
+            {
+              err.Data.Add( "COOKIE" , cFinal.Name );
+            }
+            RollbarHelper.SendRollbarData( err , null , Rollbar.ErrorLevel.Error );
+          }
+        }
+
+        Android.Webkit.CookieManager.Instance.Flush();
+
+        
+      }
+      catch( Exception ex )
+      {
+        RollbarHelper.SendRollbarData( ex , null , Rollbar.ErrorLevel.Error );
+      }
+    }
+
+    public void AddCartCookie(string cartId)
+    {
+      try
+      {
+        ApiRequest.MyCookieContainer.Add(new Cookie { Name = Constants.Cookies.CartId , Value = cartId , Domain = App.BaseCookieDomain });
+      }
+      catch( Exception e )
+      {
+        RollbarHelper.SendRollbarData( e , null , Rollbar.ErrorLevel.Error );
+      }
+    }
+
+    public void UpdatePageSize(string pageSize)
+    {
+      try
+      {
+        throw new Exception("Not Implemented");
+      }
+      catch( Exception err )
+      {
+        RollbarHelper.SendRollbarData( err , null , Rollbar.ErrorLevel.Error );
+      }
+    }
+
+    public void UpdateRetailPickupLocation(string pickupLocation)
+    {
+      try
+      {
+        throw new System.Exception( "Not Implemented" );
+      }
+      catch( Exception err )
+      {
+        RollbarHelper.SendRollbarData( err , null , Rollbar.ErrorLevel.Error );
+      }
+    }
+
+    public void CreateChannelCookie(string channelId)
+    {
+      if ( string.IsNullOrEmpty( channelId ) )
+      {
+        return;
+      }
+
+      try
+      {
+        var cChannelId = new Cookie { Name = "UON_GA_CID" , Value = channelId , Domain = App.BaseCookieDomain };
+        SetCookie( cChannelId );
+      }
+      catch( Exception err )
+      {
+        RollbarHelper.SendRollbarData( err , null , Rollbar.ErrorLevel.Error );
+      }
+    }
+  }
+
+}

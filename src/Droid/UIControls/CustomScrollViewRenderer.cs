@@ -1,0 +1,21 @@
+using System;
+using Android.Content;
+
+namespace SelsaFen.Droid.UIControls
+{
+  public class CustomScrollViewRenderer : Xamarin.Forms.Platform.Android.ScrollViewRenderer
+  {
+    public CustomScrollViewRenderer()
+    {
+      
+    }
+
+    public CustomScrollViewRenderer(IntPtr javaReference , Android.Runtime.JniHandleOwnership transfer)
+    {
+    }
+
+    public CustomScrollViewRenderer(Context context) : base( context )
+    {
+    }
+  }
+}

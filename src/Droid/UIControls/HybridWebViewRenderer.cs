@@ -1,0 +1,333 @@
+using System;
+using System.Linq;
+using Android.Content;
+using Android.Graphics;
+using Android.Views;
+using Android.Webkit;
+using SelsaFen.Droid.UIControls;
+using SelsaFen.Enums;
+using SelsaFen.Helpers;
+using SelsaFen.Interfaces;
+using SelsaFen.Models;
+using SelsaFen.UIControls;
+using Plugin.DeviceInfo;
+using Rollbar;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Activity = Android.App.Activity;
+using HybridWebView = SelsaFen.UIControls.HybridWebView;
+using WebView = Android.Webkit.WebView;
+
+namespace SelsaFen.Droid.UIControls
+{
+    public class HybridWebViewRenderer : ViewRenderer<HybridWebView, WebView>
+    {
+        static WebView webViewInstance;
+
+		[Obsolete("This constructor is obsolete as of version 2.5. Please use EntryRenderer(Context) instead.")]
+		public HybridWebViewRenderer() {
+        }
+
+        public HybridWebViewRenderer(Context context) : base(context)
+        {
+        }
+
+        public static WebView MyWebViewInstance { get => webViewInstance; set => webViewInstance = value; }
+
+        public static void NavigateToUrl(string url)
+        {
+            try
+            {
+                MyWebViewInstance?.LoadUrl(url);
+            }
+            catch (ObjectDisposedException)
+            {
+                // Don't handle it
+            }
+            catch (Exception ex)
+            {
+                RollbarHelper.SendRollbarData(ex);
+            }
+        }
+
+        public static void AllowCookies()
+        {
+            try
+            {
+                if (MainActivity.Instance != null)
+                {
+		            ((Activity) MainActivity.Instance).RunOnUiThread (() =>
+		            {
+                        WebView webView = MyWebViewInstance;
+                        if (webView != null)
+                        {
+                            CookieManager.Instance?.SetAcceptCookie(true);
+                            CookieManager.Instance?.SetAcceptThirdPartyCookies(MyWebViewInstance, true);
+                        }
+					});
+                }               
+            }
+            catch (ObjectDisposedException)
+            {
+                // Don't handle it
+            }
+            catch (Exception ex)
+            {
+		        RollbarHelper.SendRollbarData(ex);
+            }
+        }
+
+        public static void Reload()
+        {
+            try
+            {
+                MyWebViewInstance.Reload();
+            }
+			catch (Exception ex)
+			{
+                RollbarHelper.SendRollbarData(ex);
+            }
+        }
+
+        public static void StopLoading()
+        {
+            try
+            {
+                MyWebViewInstance?.StopLoading();
+            }
+            catch(ObjectDisposedException)
+            {
+                // Don't handle it
+            }
+            catch (Exception ex)
+            {
+	            RollbarHelper.SendRollbarData(ex);
+            }
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<HybridWebView> e)
+        {
+            try
+            {
+				if (MyWebViewInstance == null)
+                {
+                    DependencyService.Get<ICookieCollectionService>().CreateDisplayCookies();
+                    DependencyService.Get<ICookieCollectionService>().CreateSessionCookies();
+
+                    MyWebViewInstance = new WebView(Context);
+
+                    var httpLog = new MyWebChromeClient(MyWebViewInstance);
+                    MyWebViewInstance.SetWebChromeClient(httpLog);
+
+                    var httpWebViewClient = new MyWebViewClient();
+                    httpWebViewClient.OnPageCompleted += OnPageCompleted;
+					httpWebViewClient.OnPageInit += OnPageInit;
+
+                    MyWebViewInstance.Settings.JavaScriptEnabled = true;
+                    MyWebViewInstance.Settings.JavaScriptCanOpenWindowsAutomatically = true;
+                    MyWebViewInstance.Settings.SetPluginState(WebSettings.PluginState.On);
+                    MyWebViewInstance.Settings.AllowContentAccess = true;
+                    MyWebViewInstance.Settings.MediaPlaybackRequiresUserGesture = false;
+                    MyWebViewInstance.Settings.DomStorageEnabled = true;
+                    MyWebViewInstance.Settings.AllowFileAccess = true;
+                    MyWebViewInstance.Settings.SaveFormData = true;
+                    MyWebViewInstance.Settings.SetSupportZoom(false);
+                    MyWebViewInstance.Settings.BuiltInZoomControls = false;
+                    MyWebViewInstance.Settings.LightTouchEnabled = true;
+                    MyWebViewInstance.Settings.EnableSmoothTransition();
+                    MyWebViewInstance.Settings.SetSupportMultipleWindows(true);
+                    MyWebViewInstance.Settings.CacheMode = CacheModes.Default;
+
+                    var cacheDir = Context.CacheDir.AbsolutePath;
+                    
+                    MyWebViewInstance.Settings.SetAppCacheEnabled(true);
+                    MyWebViewInstance.Settings.SetAppCacheMaxSize(500 * 1024 * 1024);
+                    MyWebViewInstance.Settings.SetAppCachePath(cacheDir);
+
+                    // Performannce
+                    MyWebViewInstance.SetLayerType(LayerType.Hardware, null);
+
+                    MyWebViewInstance.SetWebViewClient(httpWebViewClient);
+
+                    FormsAppCompatActivity.BackPressed += BackButtonPressed;
+                }
+
+                if (Device.RuntimePlatform == Device.Android && App.IsModalShowing == false && CrossDeviceInfo.Current.Manufacturer.ToLower() != "huawei")
+                {
+                    var webViewSupport = DependencyService.Get<IPlatformService>().GetWebViewSupport();
+                    if (webViewSupport != WebViewSupportEnum.Ok)
+                    {
+                        DependencyService.Get<IWebBrowserService>().StopLoading();
+                        App.OverloadBackButton = true;
+                        App.OverloadDefaultURL = true;
+                        App.IsModalShowing = true;
+                        DependencyService.Get<IPlatformService>().ShowUnsupportedWebviewPrompt(webViewSupport);
+                    }
+                }
+
+                if (DependencyService.Get<IPlatformService>().IsLowStorage())
+                {
+                    DependencyService.Get<IWebBrowserService>().StopLoading();
+                    App.OverloadBackButton = true;
+                    App.OverloadDefaultURL = true;
+                    App.IsModalShowing = true;
+                    DependencyService.Get<IPlatformService>().ShowLowStoragePrompt();
+                }
+
+                if (Control == null)
+                {
+                    SetNativeControl(MyWebViewInstance);
+
+                    if (App.OverloadDefaultURL == false)
+                    {
+                        if (Xamarin.Forms.Application.Current.Properties?.Any(x => x.Key.ToLowerInvariant() == "code") ?? false)
+                        {
+                            NavigateToUrl(App.BaseUrl + Constants.Manifest);
+                        }
+                        else
+                        {
+                            NavigateToUrl(App.BaseUrl + Constants.StartPage);
+                        }
+                    }
+                }
+
+                if (e.OldElement != null)
+                {
+                    Control.RemoveJavascriptInterface("jsBridge");
+                    HybridWebView hwb = e.OldElement as HybridWebView;
+                    hwb.Cleanup();
+                }
+
+                if (e.NewElement != null)
+                {
+                    var jsBridge = new JSBridge(this);
+                    jsBridge.TypeAheadElevated += OnTypeAheadElevated;
+                    jsBridge.ForceCartCountUpdate += RefreshCartCount;
+                    jsBridge.OpenExternalLinkElevated += OnOpenExternalLinkElevated;
+                    jsBridge.PerformAppLoginElevated += OnPerformAppLogin;
+                    Control.AddJavascriptInterface(jsBridge, "jsBridge");
+                }
+
+                base.OnElementChanged(e);
+            }
+            catch (Exception ex)
+            {
+                RollbarHelper.SendRollbarData(ex);
+            }
+        }
+
+        void RefreshCartCount()
+        {
+            try
+            {
+                var thread = new System.Threading.Thread(() =>
+                {
+                    ((Activity)MainActivity.Instance).RunOnUiThread(async () =>
+                    {
+                        await App.HybridWebBrowser.TransformHeader(DependencyService.Get<IWebBrowserService>().GetCurrentUrl());
+                    });
+                });
+
+                thread.Start();
+            }
+            catch (Exception ex)
+            {
+                RollbarHelper.SendRollbarData(ex);
+            }
+        }
+
+        void OnTypeAheadElevated(TypeAheadElevatedEventArgs e)
+        {
+            try
+            {
+                Element.TypeAheadElevated(new OnTypeAheadElevatedEventArgs()
+                {
+                    SearchTerm = e.SearchTerm
+                });
+            }
+            catch (Exception ex)
+            {
+	            RollbarHelper.SendRollbarData(ex);
+            }
+        }
+
+        void OnOpenExternalLinkElevated(OpenExternalLinkEventArgs e)
+        {
+            try
+            {
+                Element.OpenExternalLink(new OnOpenExternalLinkEventArgs()
+                {
+                    Url = e.Url
+                });
+            }
+            catch (Exception ex)
+            {
+	            RollbarHelper.SendRollbarData(ex);
+            }
+        }
+
+        void OnPerformAppLogin(PerformAppLoginEventArgs e)
+        {
+            try
+            {
+                App.HybridWebBrowser.PerformAppLogin(e.AuthValue, e.RedirectUrl, e.Cookies);
+            }
+            catch (Exception ex)
+            {
+	            RollbarHelper.SendRollbarData(ex);
+            }
+        }
+
+        bool BackButtonPressed(object sender, EventArgs e)
+        {
+            try
+            {
+                App.HybridWebBrowser.GoBack(true);
+            }
+            catch (Exception ex)
+            {
+	            RollbarHelper.SendRollbarData(ex);
+            }
+
+            return true;
+        }
+
+        void OnPageInit(object sender, OnPageInitEventArgs ose)
+        {
+            try
+            {
+                if (ose?.Url != null && ose.Url.AbsoluteUri.ToLower().Contains(Constants.WikiUrl) || ose?.Url != null && ose.Url.AbsoluteUri.ToLower().Contains(Constants.Manifest))
+                {
+                    MyWebViewInstance.SetLayerType(LayerType.Hardware, null);
+                }
+                else if (ose?.Url != null && ose.Url.AbsoluteUri.ToLower().Contains(Constants.AcmeUrl) && !string.IsNullOrWhiteSpace(ose.Url.Query))
+                {
+                    MyWebViewInstance.LoadUrl($"{Constants.DeepLinkScheme}{ose.Url.Query}");
+                }
+                else if (ose?.Url != null && ose.Url.AbsolutePath == Constants.TermsUrl && !ose.Url.Host.ToLower().Contains(Constants.KnowledgeNet) && !ose.Url.PathAndQuery.ToLower().Contains(Constants.UrlCredentialsRehash))
+                {
+                    MyWebViewInstance.LoadUrl(App.BaseUrl + Constants.Manifest);
+                }
+
+                Element.PageInit(ose);
+            }
+            catch (Exception ex)
+            {
+	            RollbarHelper.SendRollbarData(ex);
+            }
+        }
+
+        void OnPageCompleted(object sender, OnPageCompletedEventArgs e)
+        {
+            try
+            {
+                Element?.PageCompleted(e);
+            }
+            catch (Exception ex)
+            {
+	            RollbarHelper.SendRollbarData(ex);
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+namespace SelsaFen.Models
+{
+    public class OpenExternalLinkEventArgs : EventArgs
+    {
+        public OpenExternalLinkEventArgs()
+        {
+        }
+        public string Url { get; set; }
+    }
+}

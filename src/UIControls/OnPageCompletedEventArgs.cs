@@ -1,0 +1,15 @@
+using System;
+
+namespace SelsaFen.UIControls
+{
+    public class OnPageCompletedEventArgs : EventArgs
+    {
+        private Uri _Url;
+
+        public Uri Url
+        {
+            set { this._Url = value; }
+            get { return _Url; }
+        }
+    }
+}
