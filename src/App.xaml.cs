@@ -5,14 +5,12 @@ using System.Net.Http;
 using System.Reflection;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using Plugin.Clipboard;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Linq;
 using SelsaFen.Interfaces;
 using UrbanAirship;
-using UrbanAirship.Push.Notifications;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
 using SelsaFen.Helpers;
@@ -47,6 +45,8 @@ namespace SelsaFen
                 Assembly = typeof(SelsaFen.Views.HybridWebBrowser).GetTypeInfo().Assembly;            
 
                 SetMainPage();
+
+                Connectivity.ConnectivityChanged += (sender, e) => AppOffline = e.NetworkAccess != NetworkAccess.Internet;
             }
             catch (Exception ex)
             {
@@ -108,7 +108,7 @@ namespace SelsaFen
         {
             get
             {
-                return "https://melbelia.passport.sylelia.com/";
+                return Environment.GetEnvironmentVariable(SiteUrlSetting) ?? "https://melbelia.passport.sylelia.com/";
             }
         }
 
@@ -166,11 +166,32 @@ namespace SelsaFen
 
         public static string BaseCookieDomain { get; } = "melbeliamedia.com";
 
-        public static string FullCookieDomain { get; } = "https://melbelia.passport.sylelia.com/";
+        public static string FullCookieDomain { get; } = "melbelia.passport.sylelia.com";
 
         public static string BaseDomain { get; } = "sylelia.com";
 
         public static string HelpCenterUrl { get; } = "https://sylelia.zendesk.com/hc/en-us";
+
+        // Setting that points the app at a shop site; the real site otherwise.
+        public const string SiteUrlSetting = "SELSAFEN_SITE_URL";
+
+        // Properties keys of the signed-in user (PerformAppLogin stores the first under PreferenceKeys.AuthValue).
+        public static string KBN_Metro_Session_Cookie_Name { get; } = "UserAuthToken";
+        public static string KBN_Metro_Session_First_Name { get; } = "UserFirstName";
+        public static string CartVolumeCookieKey { get; } = "CartVolume";
+
+        // Site paths: CartWidgetDetails answers the cart count; the routes are lower-case paths the header reacts to.
+        public static string CartWidgetDetails { get; } = "apps/cart/count";
+        public static string LogInRoute { get; } = "/login";
+        public static string MyGHome { get; } = "/account";
+        public static string Myginfo { get; } = "account/info";
+        public static string paymethods { get; } = "/account/paymethods";
+        public static string Cart { get; } = "/cart";
+        public static string emptycart { get; } = "/cart/empty";
+        public static string BillDetail { get; } = "/billdetail";
+        public static string ServiceOrder { get; } = "/serviceorder";
+        public static string NewServiceRoute { get; } = "/service/new";
+        public static string customerservice { get; } = "/customerservice";
 
 
         static public HybridWebBrowser HybridWebBrowser { get; } = new HybridWebBrowser();

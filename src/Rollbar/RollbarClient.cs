@@ -6,8 +6,10 @@ using SelsaFen.Interfaces;
 using Newtonsoft.Json;
 using Rollbar;
 using Rollbar.DTOs;
+using Rollbar.Infrastructure;
+using Exception = System.Exception;
 
-namespace SelsaFen.Rollbar
+namespace SelsaFen.ErrorReporting
 {
     public class RollbarClient : IRollbarClient
     {

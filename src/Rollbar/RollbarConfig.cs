@@ -4,7 +4,7 @@ using Rollbar;
 using Rollbar.Common;
 using Rollbar.DTOs;
 
-namespace SelsaFen.Rollbar
+namespace SelsaFen.ErrorReporting
 {
     /// <summary>
     /// The Rollbar configuration for Droid.
@@ -42,11 +42,11 @@ namespace SelsaFen.Rollbar
         /// <summary>
         /// Initialize a new instance of the <see cref="RollbarConfig" /> class.
         /// </summary>
-        public RollbarConfig(string accessToken, ErrorLevel errorLevel)
+        public RollbarConfig(string accessToken, ErrorLevel errorLevel, string endpoint = null)
         {
             this._accessToken = accessToken;
             this.LogLevel = errorLevel;
-            _endpoint = _endpoint;
+            _endpoint = endpoint ?? _endpoint;
         }
 
         #region IRollbarConfig implementation
@@ -62,6 +62,10 @@ namespace SelsaFen.Rollbar
         /// Gets the endpoint, which defaults to https://api.rollbar.com/api/1/.
         /// </summary>
         public string EndPoint => _endpoint;
+        /// <summary>
+        /// Gets the item API path, relative to the endpoint.
+        /// </summary>
+        public string ItemApi => "item/";
         /// <summary>
         /// Gets/sets whether error logging is enabled.
         /// </summary>

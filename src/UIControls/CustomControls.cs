@@ -102,7 +102,7 @@ namespace SelsaFen.UIControls
     internal class ActionLayout : StackLayout
     {
         private MenuItemTypeEnum actionType;
-        public MenuItemTypeEnum ActionType { get => actionType; set => actionType = value; }
+        public MenuItemTypeEnum MenuItemType { get => actionType; set => actionType = value; }
     }
 
     internal class ActionSectionLayout : ActionLayout

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using SelsaFen.UIControls;
 using SelsaFen.Models;
 using SelsaFen.Helpers;

@@ -3,12 +3,10 @@ using Xamarin.Forms;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using SelsaFen.UIControls;
-using SelsaFen.Constants;
-using SelsaFen.Authentication;
+using static SelsaFen.Constants;
 using SelsaFen.Helpers;
 using System.ComponentModel.Design;
 using System.Net.Http;
-using SelsaFen.AppLogger;
 
 namespace SelsaFen.Views
 {

@@ -109,7 +109,8 @@ namespace SelsaFen.Views
                     CartCount = !string.IsNullOrEmpty(CartVolume) ? Convert.ToInt32(CartVolume) : 0
                 };
 
-                HybridWebBrowser.AppMenuData = AppMenuData.Authentication;
+                HybridWebBrowser.AppMenuData.IsAuthenticated = AppMenuData.Authentication.IsAuthenticated;
+                HybridWebBrowser.AppMenuData.FirstName = AppMenuData.Authentication.FirstName;
                 HybridWebBrowser.CartVolume = AppMenuData.CartCount;
                 var url = System.Net.WebUtility.UrlDecode(uri.PathAndQuery.ToLower());
 

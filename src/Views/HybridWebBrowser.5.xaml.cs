@@ -3,8 +3,6 @@ using System.Linq;
 using Xamarin.Forms;
 using SelsaFen.Interfaces;
 using SelsaFen.Helpers;
-using SelsaFen.GestureRecognizers;
-using SelsaFen.Services;
 using SelsaFen.UIControls;
 using SelsaFen.Models;
 using SelsaFen.Enums;
@@ -81,7 +79,7 @@ namespace SelsaFen.Views
                                 var settingsPage = new SettingsPage(app_version);
                                 Device.BeginInvokeOnMainThread(() =>
                                     {
-                                        App.Current.MainPage.Navigation.PushAsync(settingsPage);
+                                        App.Current.MainPage.Navigation.PushModalAsync(settingsPage);
                                     });
                                 IsBackPending = true;
                             }

@@ -7,6 +7,7 @@ namespace SelsaFen.Views {
         private void BuildMenu()
         {
             try {
+                if (HamburgerMenu != null) return;
                 HamburgerMenu = new SelsaFen.ViewModels.HamburgerMenuViewModel();
 
                 var accountMenu = new SelsaFen.Models.ActionListItem

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using SelsaFen.Constants;
+using static SelsaFen.Constants;
+using SelsaFen.Enums;
 using SelsaFen.Helpers;
 using SelsaFen.Interfaces;
 using SelsaFen.Models;
@@ -148,7 +149,7 @@ public partial class HybridWebBrowser : ContentPage
                 }
                 if (HistoryItems.Count > 0)
                 {
-                    var lastHistoryResult = HistoryItems.OrderBy(a => a.Time).LastOrDefault();
+                    var lastHistoryResult = HistoryItems.OrderBy(a => a.VisitDateTime).LastOrDefault();
                     if (lastHistoryResult != null)
                     {
                         HistoryItems.Remove(lastHistoryResult);

@@ -7,7 +7,6 @@ using SelsaFen.Interfaces;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static SelsaFen.SettingsConstants;
 
 namespace SelsaFen.Views
 {

@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.Dependency(typeof(SelsaFen.Droid.Services.ContentService))]
 namespace SelsaFen.Droid.Services
 {
   using System.IO ;

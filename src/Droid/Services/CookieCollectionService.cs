@@ -1,5 +1,7 @@
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SelsaFen.Droid.Services.CookieCollectionService))]
+
 namespace SelsaFen.Droid.Services
 {
   using System.Collections.Generic;
@@ -8,10 +10,9 @@ namespace SelsaFen.Droid.Services
   using System.Threading.Tasks;
 
   using SelsaFen.Enums;
-  using SelsaFen.Extensions;
   using SelsaFen.Helpers;
   using SelsaFen.Interfaces;
-  using SelsaFen.Views.HybridWebBrowser;
+  using static SelsaFen.Views.HybridWebBrowser;
 
   using Xamarin.Forms;
 

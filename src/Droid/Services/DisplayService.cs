@@ -1,5 +1,7 @@
 using SelsaFen.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SelsaFen.Droid.Services.DisplayService))]
+
 namespace SelsaFen.Droid.Services
 {
   public class DisplayService : IDisplayService

@@ -3,6 +3,8 @@ using System.Net;
 using SelsaFen.Helpers;
 using Rollbar;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SelsaFen.Droid.Services.NetworkService))]
+
 namespace SelsaFen.Droid.Services
 {
   using SelsaFen.Interfaces;

@@ -10,6 +10,8 @@ using SelsaFen.Views;
 using Xamarin.Forms;
 using File = Java.IO.File;
 
+[assembly: Dependency(typeof(SelsaFen.Droid.Services.PlatformService))]
+
 namespace SelsaFen.Droid.Services
 {
     public class PlatformService : IPlatformService

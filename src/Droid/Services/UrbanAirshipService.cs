@@ -4,6 +4,8 @@ using System;
 using Android.Content;
 using UrbanAirship;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SelsaFen.Droid.Services.UrbanAirshipService))]
+
 namespace SelsaFen.Droid.Services
 {
     internal class UrbanAirshipService : IUrbanAirshipService

@@ -1,6 +1,8 @@
 using System;
 using Android.Content;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaFen.UIControls.CustomScrollView), typeof(SelsaFen.Droid.UIControls.CustomScrollViewRenderer))]
+
 namespace SelsaFen.Droid.UIControls
 {
   public class CustomScrollViewRenderer : Xamarin.Forms.Platform.Android.ScrollViewRenderer

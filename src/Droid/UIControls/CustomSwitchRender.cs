@@ -6,6 +6,8 @@ using SelsaFen.Helpers;
 using Rollbar;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SelsaFen.UIControls.CustomSwitch), typeof(SelsaFen.Droid.UIControls.CustomSwitchRender))]
+
 namespace SelsaFen.Droid.UIControls
 {
   public class CustomSwitchRender : SwitchRenderer

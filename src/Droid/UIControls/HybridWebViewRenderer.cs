@@ -19,6 +19,8 @@ using Activity = Android.App.Activity;
 using HybridWebView = SelsaFen.UIControls.HybridWebView;
 using WebView = Android.Webkit.WebView;
 
+[assembly: ExportRenderer(typeof(HybridWebView), typeof(HybridWebViewRenderer))]
+
 namespace SelsaFen.Droid.UIControls
 {
     public class HybridWebViewRenderer : ViewRenderer<HybridWebView, WebView>
@@ -156,7 +158,7 @@ namespace SelsaFen.Droid.UIControls
                 if (Device.RuntimePlatform == Device.Android && App.IsModalShowing == false && CrossDeviceInfo.Current.Manufacturer.ToLower() != "huawei")
                 {
                     var webViewSupport = DependencyService.Get<IPlatformService>().GetWebViewSupport();
-                    if (webViewSupport != WebViewSupportEnum.Ok)
+                    if (webViewSupport != WebViewSupportEnum.Supported)
                     {
                         DependencyService.Get<IWebBrowserService>().StopLoading();
                         App.OverloadBackButton = true;

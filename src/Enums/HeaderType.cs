@@ -1,0 +1,9 @@
+namespace SelsaFen.Enums
+{
+    public enum HeaderType
+    {
+        FullHeader,
+        HeaderNoSearch,
+        NoHeader
+    }
+}

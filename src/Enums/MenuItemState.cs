@@ -1,0 +1,9 @@
+namespace SelsaFen.Enums
+{
+    public enum MenuItemState
+    {
+        Init,
+        Open,
+        Closed
+    }
+}

@@ -1,0 +1,8 @@
+namespace SelsaFen.Enums
+{
+    public enum SyncTypeEnum
+    {
+        UpdateApi,
+        UpdateNative
+    }
+}

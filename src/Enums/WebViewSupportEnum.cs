@@ -1,0 +1,10 @@
+namespace SelsaFen.Enums
+{
+    public enum WebViewSupportEnum
+    {
+        Supported,
+        ChromeOldVersion,
+        WebviewOldVersion,
+        WebviewNotInstalled
+    }
+}

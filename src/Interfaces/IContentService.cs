@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace SelsaFen.Interfaces
+{
+    public interface IContentService
+    {
+        HtmlWebViewSource GetLoaderContent();
+    }
+}

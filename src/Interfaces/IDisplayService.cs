@@ -1,0 +1,8 @@
+namespace SelsaFen.Interfaces
+{
+    public interface IDisplayService
+    {
+        double GetMenuScrollToPosition(double currentY, double offset);
+        double GetMenuHeaderHeightRequest();
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelsaFen.Interfaces
+{
+    public interface INetworkService
+    {
+        string GetIpAddress();
+    }
+}

@@ -1,0 +1,33 @@
+using System.Linq;
+using SelsaFen.UIControls;
+using Xamarin.Forms;
+using Xunit;
+
+namespace SelsaFen.Tests
+{
+    public class StartTests : AppTest
+    {
+        [Fact]
+        public void MainActivityShowsTheBrowserWithTheSiteStartPageAndATransformedHeader()
+        {
+            Assert.Same(Host.Browser, Application.Current.MainPage);
+            Assert.Equal(Host.Server.Url + Constants.StartPage, Host.WebView.LoadedUrls.First());
+            Assert.True(Host.WebView.Settings.JavaScriptEnabled);
+            Assert.Contains("class=\"loader\"", ((HtmlWebViewSource)Host.Control<WebView>("webView").Source).Html);
+            Assert.Contains(Host.Server.GetRequests, request => request.PathAndQuery == "/apps/cart/count" && request.RequestedWith == "MelbeLia");
+            Assert.Equal(2, Views.HybridWebBrowser.CartVolume);
+            Assert.Equal(.78, AbsoluteLayout.GetLayoutBounds(Host.Control<HybridWebView>("hybridWebView")).Height);
+        }
+
+        [Fact]
+        public void AStartWithACodeInThePropertiesOpensTheManifest()
+        {
+            Application.Current.Properties["code"] = "4711";
+            Application.Current.SavePropertiesAsync();
+            Android.App.Activity.LaunchMainLauncher(typeof(App).Assembly);
+            Assert.Equal(Host.Server.Url + Constants.Manifest, Host.LastLoaded);
+            Application.Current.Properties.Remove("code");
+            Application.Current.SavePropertiesAsync();
+        }
+    }
+}
