@@ -100,7 +100,7 @@ namespace SelsaFen
         {
             get
             {
-                return "https://melbelia.passport.sylelia.com/";
+                return Environment.GetEnvironmentVariable(SiteUrlSetting) ?? "https://melbelia.passport.sylelia.com/";
             }
         }
 
@@ -289,7 +289,7 @@ namespace SelsaFen
                 }
                 else if (uri?.AbsolutePath == "/" && !uri.Host.StartsWith("sylelia"))
                 {
-                    url += "https://melbelia.passport.sylelia.com/";
+                    url = "https://melbelia.passport.sylelia.com/";
                 }
             }
 

@@ -53,7 +53,9 @@ namespace Xamarin.Forms.Platform.Android
                     var export = exports.FirstOrDefault(e => e.HandlerType == type);
                     if (export == null)
                         continue;
-                    ((IVisualElementRenderer)Activator.CreateInstance(export.TargetType, this)).SetElement((VisualElement)element);
+                    var renderer = (IVisualElementRenderer)Activator.CreateInstance(export.TargetType, this);
+                    renderer.SetElement((VisualElement)element);
+                    ((global::Android.Views.ViewGroup)FindViewById(global::Android.Resource.Id.Content)).AddView((global::Android.Views.View)renderer);
                     break;
                 }
             }

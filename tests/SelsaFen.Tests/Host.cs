@@ -20,7 +20,6 @@ namespace SelsaFen.Tests
     {
         public static readonly string SiteFolder = Directory.CreateTempSubdirectory("selsafen-site").FullName;
         public static readonly StandInServer Server = new StandInServer(SiteFolder);
-        public static readonly MainActivity Activity;
 
         static Host()
         {
@@ -31,13 +30,16 @@ namespace SelsaFen.Tests
             SetSiteJson("apps/menu", "{'Brands':[{'DisplayName':'Acme','Url':'brand/acme'},{'DisplayName':'Bolt','Url':'brand/bolt'}],"
                 + "'Departments':[{'DisplayName':'Brakes','Url':'department/brakes'}],'MoreWaysToShop':[],'MoreWaysToSave':[]}");
             PackageManager.HostInstall("com.android.webview", "120.0.6099.230");
-            Activity = (MainActivity)Android.App.Activity.LaunchMainLauncher(typeof(App).Assembly);
+            Android.App.Activity.LaunchMainLauncher(typeof(App).Assembly);
             Until(() => HybridWebBrowser.CartVolume == 2, "the start to finish");
         }
 
         public static void Start()
         {
         }
+
+        // The running activity (the newest start of the app).
+        public static MainActivity Activity => (MainActivity)typeof(MainActivity).GetProperty("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         public static Android.Webkit.WebView WebView => HybridWebViewRenderer.MyWebViewInstance;
 
@@ -49,14 +51,16 @@ namespace SelsaFen.Tests
             File.WriteAllText(Path.Combine(SiteFolder, path), json.Replace('\'', '"'));
         }
 
-        // Waits for the app's asynchronous work (page loads, site requests, delays) to reach a state.
+        // Waits for the app's asynchronous work (page loads, site requests, delays) to reach a state, and for the
+        // step that reached it to end (there is no UI thread that would run the app's steps one after another).
         public static void Until(Func<bool> condition, string what)
         {
             for (var waited = 0; !condition(); waited += 20)
             {
-                if (waited > 5000) throw new TimeoutException("waited for " + what);
+                if (waited > 5000) throw new TimeoutException("waited for " + what + "; errors reported: " + string.Join("\n", Server.RollbarItems));
                 Thread.Sleep(20);
             }
+            Thread.Sleep(30);
         }
 
         // A page of the site loads in the web view, as when the person follows a link.
@@ -71,7 +75,7 @@ namespace SelsaFen.Tests
         {
             var pendingUrl = typeof(HybridWebBrowser).GetProperty("PendingUrl", BindingFlags.NonPublic | BindingFlags.Static);
             Thread.Sleep(50);
-            Until(() => Equals(pendingUrl.GetValue(null), new Uri(WebView.Url)), "the header of " + WebView.Url);
+            Until(() => Equals(pendingUrl.GetValue(null), new Uri(WebView.Url)), "the header of " + WebView.Url + " pending " + pendingUrl.GetValue(null) + " loaded " + string.Join(",", WebView.LoadedUrls.TakeLast(5)));
             Thread.Sleep(50);
         }
 

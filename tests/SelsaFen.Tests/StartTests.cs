@@ -22,8 +22,10 @@ namespace SelsaFen.Tests
         [Fact]
         public void AStartWithACodeInThePropertiesOpensTheManifest()
         {
+            Host.Settle();
             Application.Current.Properties["code"] = "4711";
             Application.Current.SavePropertiesAsync();
+            App.OverloadDefaultURL = false; // as in a new process: an earlier app link no longer holds the page
             Android.App.Activity.LaunchMainLauncher(typeof(App).Assembly);
             Assert.Equal(Host.Server.Url + Constants.Manifest, Host.LastLoaded);
             Application.Current.Properties.Remove("code");

@@ -1,0 +1,89 @@
+using System.Linq;
+using SelsaFen.UIControls;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+namespace SelsaFen.Tests
+{
+    public class HeaderButtonTests : AppTest
+    {
+        [Fact]
+        public void SearchLoadsTheSearchPageOfTheEnteredTerm()
+        {
+            Host.Load("brakes");
+            var entry = Host.Control<CustomEntry>("searchEntry");
+            var loads = Host.WebView.LoadedUrls.Count;
+            entry.Text = "   ";
+            entry.SendCompleted();
+            Assert.Equal(loads, Host.WebView.LoadedUrls.Count);
+            entry.Text = "disc & pad";
+            entry.SendCompleted();
+            Assert.Equal(Host.Server.Url + "/search/disc%20%26%20pad", Host.LastLoaded);
+            Host.Tap(Host.Control<Image>("clearIcon"));
+            Assert.Equal("", entry.Text);
+            Host.Settle();
+        }
+
+        [Fact]
+        public void ThePagesTypeAheadOpensSearchWithItsTerm()
+        {
+            Host.WebView.CallJavascriptInterface("jsBridge", "typeAheadElevated", "rotors");
+            Assert.Equal("rotors", Host.Control<CustomEntry>("searchEntry").Text);
+            Assert.Equal(Host.Server.Url + "/search/rotors", Host.LastLoaded);
+            Host.Settle();
+            Host.Load("cart");
+            var cancel = Host.Control<Label>("searchHintLabel");
+            Assert.True(cancel.IsVisible);
+            Host.Tap(cancel);
+            Assert.False(cancel.IsVisible);
+            Assert.True(Host.Control<Image>("helpIcon").IsVisible);
+        }
+
+        [Fact]
+        public void ShareSendsTheCurrentPageToTheShareSheetOffTheBlacklist()
+        {
+            Host.Load("Brakes/Pads");
+            Assert.True(Host.Control<Image>("shareIcon").IsVisible);
+            Host.Tap(Host.Control<Image>("shareIcon"));
+            Assert.Equal("Here: " + Host.Server.Url + "brakes/pads", Share.Requests.Last().Text);
+            Host.Load("ft/admin");
+            Assert.False(Host.Control<Image>("shareIcon").IsVisible);
+        }
+
+        [Theory]
+        [InlineData("homeIcon", "")]
+        [InlineData("accountIcon", "account")]
+        [InlineData("cartIcon", "cart")]
+        [InlineData("secondMenuLabel", "/TouchOffSale/TechnologyDeals/DEALTECH/2771?navpath=EAF_PC_DPTMNU_TECHNOLOGY")]
+        [InlineData("thirdMenuLabel", "/orderandreturns")]
+        public void HeaderButtonsOpenTheirPages(string button, string path)
+        {
+            Host.Tap(Host.Control<View>(button));
+            Assert.Equal(Host.Server.Url + path, Host.LastLoaded);
+            Host.Settle();
+        }
+
+        [Fact]
+        public void HelpOpensTheHelpCenter()
+        {
+            Host.Tap(Host.Control<Image>("helpIcon"));
+            Assert.Equal(App.HelpCenterUrl, Host.LastLoaded);
+        }
+
+        [Fact]
+        public void TheHeaderSwitchTogglesNotifications()
+        {
+            var content = (Android.Views.ViewGroup)Host.Activity.FindViewById(Android.Resource.Id.Content);
+            var renderer = Enumerable.Range(0, content.ChildCount).Select(content.GetChildAt).OfType<Droid.UIControls.CustomSwitchRender>().Last();
+            var control = renderer.Control;
+            var enabled = UrbanAirship.UAirship.Shared().PushManager.UserNotificationsEnabled;
+            Assert.Equal(enabled, control.Checked);
+            control.Checked = !enabled;
+            Assert.Equal(!enabled, UrbanAirship.UAirship.Shared().PushManager.UserNotificationsEnabled);
+            Assert.Equal(!enabled, Host.Control<CustomSwitch>("settingsSwitch").IsToggled);
+            Assert.True(Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context).GetBoolean("notificationsEnabledOverridden", false));
+            control.Checked = enabled;
+        }
+    }
+}
