@@ -100,7 +100,7 @@ namespace SelsaFen
         {
             get
             {
-                return Environment.GetEnvironmentVariable(SiteUrlSetting) ?? "https://melbelia.passport.sylelia.com/";
+                return BaseUrl;
             }
         }
 

@@ -25,7 +25,7 @@ foreach (var modal in page.Navigation.ModalStack)
     Console.WriteLine($"Modal page: {modal.GetType().Name}");
 Console.WriteLine($"Web view URL: {webView?.Url}");
 Console.WriteLine($"Cart count: {SelsaFen.Views.HybridWebBrowser.CartVolume}");
-var loader = page.Descendants().OfType<Xamarin.Forms.WebView>().First(view => !(view is SelsaFen.UIControls.HybridWebView));
+var loader = page.Descendants().OfType<Xamarin.Forms.WebView>().First();
 Console.WriteLine($"Loader page source:\n{(loader.Source as HtmlWebViewSource)?.Html}");
 Console.WriteLine("Visible header controls:");
 var header = (AbsoluteLayout)((ContentPage)page).Content;

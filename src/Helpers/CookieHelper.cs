@@ -39,6 +39,7 @@ namespace SelsaFen.Helpers
             {
                 Application.Current.Properties.Remove(name);
             }
+            Application.Current.Properties.Remove(Constants.PreferenceKeys.AuthValue);
         }
     }
 }

@@ -82,8 +82,10 @@ namespace SelsaFen.Tests
             control.Checked = !enabled;
             Assert.Equal(!enabled, UrbanAirship.UAirship.Shared().PushManager.UserNotificationsEnabled);
             Assert.Equal(!enabled, Host.Control<CustomSwitch>("settingsSwitch").IsToggled);
-            Assert.True(Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context).GetBoolean("notificationsEnabledOverridden", false));
+            var preferences = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context);
+            Assert.True(preferences.GetBoolean("notificationsEnabledOverridden", false));
             control.Checked = enabled;
+            preferences.Edit().PutBoolean("notificationsEnabledOverridden", false).Apply();
         }
     }
 }

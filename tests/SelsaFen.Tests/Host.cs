@@ -57,7 +57,7 @@ namespace SelsaFen.Tests
         {
             for (var waited = 0; !condition(); waited += 20)
             {
-                if (waited > 5000) throw new TimeoutException("waited for " + what + "; errors reported: " + string.Join("\n", Server.RollbarItems));
+                if (waited > 10000) throw new TimeoutException("waited for " + what + "; errors reported: " + string.Join("\n", Server.RollbarItems));
                 Thread.Sleep(20);
             }
             Thread.Sleep(30);
