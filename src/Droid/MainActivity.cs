@@ -131,6 +131,14 @@ namespace SelsaFen.Droid
                 // Load forms
                 Xamarin.Forms.Forms.Init(this, bundle);
 
+                // Clear the app's cached data when the site asks this version to
+                var platformService = Xamarin.Forms.DependencyService.Get<SelsaFen.Interfaces.IPlatformService>();
+                if (platformService.ShouldClearAppCache())
+                {
+                    platformService.ClearAppCache();
+                    platformService.SetVersionOfCacheLastCleared();
+                }
+
                 // Load main app
                 LoadApplication(new App());
 

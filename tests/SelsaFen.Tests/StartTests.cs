@@ -20,6 +20,22 @@ namespace SelsaFen.Tests
         }
 
         [Fact]
+        public void AStartClearsTheAppCacheWhenTheSiteAsksThisVersionTo()
+        {
+            var notes = System.IO.Path.Combine(Android.App.Application.Context.FilesDir.Path, "notes.txt");
+            System.IO.File.WriteAllText(notes, "cached");
+            Host.SetSiteJson("selsafenAppCacheLastClearedVersion", "'2.1.6'");
+            Android.App.Activity.LaunchMainLauncher(typeof(App).Assembly);
+            Assert.False(System.IO.File.Exists(notes));
+            var platform = DependencyService.Get<Interfaces.IPlatformService>();
+            Assert.Equal(new System.Version(2, 1, 6), platform.GetVersionOfCacheLastCleared());
+            Assert.False(platform.ShouldClearAppCache());
+            System.IO.File.Delete(System.IO.Path.Combine(Host.SiteFolder, "selsafenAppCacheLastClearedVersion"));
+            Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context).Edit().PutString("version", null).Apply();
+            Host.Settle();
+        }
+
+        [Fact]
         public void AStartWithACodeInThePropertiesOpensTheManifest()
         {
             Host.Settle();
