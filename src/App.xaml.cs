@@ -47,6 +47,7 @@ namespace SelsaFen
                 SetMainPage();
 
                 Connectivity.ConnectivityChanged += (sender, e) => AppOffline = e.NetworkAccess != NetworkAccess.Internet;
+                AppOffline = Connectivity.NetworkAccess != NetworkAccess.Internet;
             }
             catch (Exception ex)
             {
@@ -289,7 +290,7 @@ namespace SelsaFen
                 }
                 else if (uri?.AbsolutePath == "/" && !uri.Host.StartsWith("sylelia"))
                 {
-                    url = "https://melbelia.passport.sylelia.com/";
+                    url = Constants.INITITIAL_TARGET_URI;
                 }
             }
 

@@ -35,11 +35,13 @@ namespace SelsaFen.Helpers
 
         public static void RemoveAllSessionDataFromLocalStorage()
         {
-            foreach (var name in App.RemoveSessionCookieNameList)
+            var properties = Application.Current.Properties;
+            foreach (var name in properties.Keys.Where(key => App.RemoveSessionCookieNameList.Contains(key, StringComparer.OrdinalIgnoreCase)).ToList())
             {
-                Application.Current.Properties.Remove(name);
+                properties.Remove(name);
             }
-            Application.Current.Properties.Remove(Constants.PreferenceKeys.AuthValue);
+            properties.Remove(Constants.PreferenceKeys.AuthValue);
+            Application.Current.SavePropertiesAsync();
         }
     }
 }

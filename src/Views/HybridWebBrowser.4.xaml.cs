@@ -173,7 +173,7 @@ namespace SelsaFen.Views
                 }
 
                 else if (IsSearchOpen)
-                    WebViewNavigationStarted_Stage2();
+                    WebViewNavigationStarted_Stage1();
                 else
                 {
                     WebViewNavigationStarted_Stage1();

@@ -27,6 +27,8 @@ namespace SelsaFen.Views
                     switch(pMenuLabel.ActionListItem.PrimaryActionType)
                     {
                         case MenuItemTypeEnum.NavigateToUrl:
+                            if (pMenuLabel.ActionListItem.DisplayName == "Signout")
+                                await DependencyService.Get<ICookieCollectionService>().RemoveAuthorizationCookieData();
                             if (pMenuLabel.ActionListItem.NavigateUrl == "/help-and-support/")
                             {
                                 NavigateToUrlTapCommand(App.HelpCenterUrl + "/requests/new");
@@ -63,6 +65,11 @@ namespace SelsaFen.Views
                                 await System.Threading.Tasks.Task.Delay(500);
 
                                 DependencyService.Get<IUrbanAirshipService>().ShowInbox();
+                            }
+                            else if (pMenuLabel.ActionListItem.NavigateUrl == "Search")
+                            {
+                                ResetWebViewNav();
+                                OpenSearch();
                             }
 
                             break;

@@ -29,9 +29,13 @@ namespace SelsaFen.Views
 
         void OnPageSizeChanged(object sender, EventArgs e)
         {
-            if (!NavigatingBack)
-                settingsSwitch.IsToggled = DependencyService.Get<IUrbanAirshipService>().NotificationsEnabled();
             LayoutObjectsAsync();
+        }
+
+        // At the start and when a page above closes (Settings may have changed notifications).
+        protected override void OnAppearing()
+        {
+            settingsSwitch.IsToggled = DependencyService.Get<IUrbanAirshipService>().NotificationsEnabled();
         }
 
         async void HybridWebOnOnPageInit(object sender, OnPageInitEventArgs e)
@@ -127,7 +131,8 @@ namespace SelsaFen.Views
                 icon.IsVisible = kind != HeaderType.NoHeader;
             helpIcon.IsVisible = kind != HeaderType.NoHeader && !IsSearchOpen;
             closeIcon.IsVisible = searchHintLabel.IsVisible = kind != HeaderType.NoHeader && IsSearchOpen;
-            foreach (var view in new View[] { searchEntry, clearIcon, firstDivider, settingsSwitch, firstMenuLabel, secondDivider, secondMenuLabel, thirdDivider, thirdMenuLabel })
+            searchEntry.IsVisible = clearIcon.IsVisible = kind == HeaderType.FullHeader || closeIcon.IsVisible;
+            foreach (var view in new View[] { firstDivider, settingsSwitch, firstMenuLabel, secondDivider, secondMenuLabel, thirdDivider, thirdMenuLabel })
                 view.IsVisible = kind == HeaderType.FullHeader;
             if (kind == HeaderType.NoHeader)
                 homeIcon.IsVisible = shareIcon.IsVisible = false;

@@ -63,7 +63,7 @@ namespace SelsaFen.Views
             var accountLabel = leftStack.Children.OfType<ActionLayout>().SelectMany(row => row.Children.OfType<MenuLabel>())
                 .FirstOrDefault(label => label.ActionListItem.NavigateUrl == "/account");
             if (accountLabel != null)
-                accountLabel.Text = authentication.IsAuthenticated ? $"Hi, {authentication.FirstName}" : accountLabel.ActionListItem.DisplayName;
+                accountLabel.Text = authentication.IsAuthenticated && authentication.FirstName.IsNotNoE() ? $"Hi, {authentication.FirstName}" : accountLabel.ActionListItem.DisplayName;
         }
 
         private async Task LoadMenuDataAsync()

@@ -21,7 +21,7 @@ namespace SelsaFen.Views
         private void OpenSearch()
         {
             IsSearchOpen = true;
-            WebViewNavigationStarted_Stage1();
+            LayoutHeader(HeaderKind);
         }
 
         private void CloseSearch()
@@ -36,10 +36,9 @@ namespace SelsaFen.Views
                 NavigateToSearch(new TextChangedEventArgs(searchEntry.Text, searchEntry.Text));
         }
 
+        // Typing only edits the term: return (OnSearch) searches.
         void OnSearchTextChanged(object sender, TextChangedEventArgs e)
         {
-            if (!string.IsNullOrWhiteSpace(e.NewTextValue))
-                NavigateToSearch(e);
         }
 
         void OnClearTapped(object sender, EventArgs e)
@@ -52,6 +51,7 @@ namespace SelsaFen.Views
             if (!IsSearchOpen)
                 OpenSearch();
             ApplySearchTerm(e);
+            OnSearch(sender, e);
         }
 
         private void ApplySearchSite(int site)

@@ -42,6 +42,7 @@ namespace Xamarin.Forms.Platform.Android
         protected void LoadApplication(Application app)
         {
             application = app;
+            app.MainPage.SendAppearing();
             var metrics = Resources.DisplayMetrics;
             app.MainPage.Layout(new Rectangle(0, 0, metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density));
             var exports = GetType().Assembly.GetCustomAttributes<ExportRendererAttribute>().ToList();

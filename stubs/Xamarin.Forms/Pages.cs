@@ -22,6 +22,10 @@ namespace Xamarin.Forms
 
         public INavigation Navigation { get; }
 
+        // The page comes into view: at the app's start, and when the modal page above it closes.
+        protected virtual void OnAppearing() { }
+        internal void SendAppearing() => OnAppearing();
+
         // The main page's size is the window's: modal pages follow it.
         internal override void LayoutChildren()
         {
@@ -111,6 +115,7 @@ namespace Xamarin.Forms
             var page = Modals[^1];
             Modals.RemoveAt(Modals.Count - 1);
             page.Parent = null;
+            (Modals.Count > 0 ? Modals[^1] : Application.Current?.MainPage)?.SendAppearing();
             return Task.FromResult(page);
         }
 

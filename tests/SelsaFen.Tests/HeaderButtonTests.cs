@@ -8,36 +8,48 @@ namespace SelsaFen.Tests
 {
     public class HeaderButtonTests : AppTest
     {
+        static bool Shown(params string[] names) => names.All(name => Host.Control<View>(name).IsVisible);
+
+        static readonly string[] SearchRow = { "searchEntry", "clearIcon", "closeIcon", "searchHintLabel" };
+
         [Fact]
-        public void SearchLoadsTheSearchPageOfTheEnteredTerm()
+        public void SearchLoadsItsPageOnceOnReturnAndKeepsTheSearchRowUntilClosed()
         {
-            Host.Load("brakes");
+            Host.Load("department/tyres");
+            Host.Tap(Host.Control<Image>("searchIcon"));
             var entry = Host.Control<CustomEntry>("searchEntry");
             var loads = Host.WebView.LoadedUrls.Count;
+            entry.Text = "b";
             entry.Text = "   ";
             entry.SendCompleted();
             Assert.Equal(loads, Host.WebView.LoadedUrls.Count);
             entry.Text = "disc & pad";
             entry.SendCompleted();
-            Assert.Equal(Host.Server.Url + "/search/disc%20%26%20pad", Host.LastLoaded);
+            Assert.Equal((loads + 1, Host.Server.Url + "/search/disc%20%26%20pad"), (Host.WebView.LoadedUrls.Count, Host.LastLoaded));
+            Host.Settle();
+            Assert.True(Shown(SearchRow));
             Host.Tap(Host.Control<Image>("clearIcon"));
             Assert.Equal("", entry.Text);
-            Host.Settle();
+            Host.Tap(Host.Control<Image>("closeIcon"));
+            Assert.True(Shown("helpIcon", "searchEntry", "settingsSwitch") && !Shown("closeIcon"));
         }
 
         [Fact]
-        public void ThePagesTypeAheadOpensSearchWithItsTerm()
+        public void ThePagesTypeAheadSearchesItsTermAndSearchStaysOpenOnOtherPages()
         {
+            var loads = Host.WebView.LoadedUrls.Count;
             Host.WebView.CallJavascriptInterface("jsBridge", "typeAheadElevated", "rotors");
             Assert.Equal("rotors", Host.Control<CustomEntry>("searchEntry").Text);
-            Assert.Equal(Host.Server.Url + "/search/rotors", Host.LastLoaded);
+            Assert.Equal((loads + 1, Host.Server.Url + "/search/rotors"), (Host.WebView.LoadedUrls.Count, Host.LastLoaded));
             Host.Settle();
             Host.Load("cart");
-            var cancel = Host.Control<Label>("searchHintLabel");
-            Assert.True(cancel.IsVisible);
-            Host.Tap(cancel);
-            Assert.False(cancel.IsVisible);
-            Assert.True(Host.Control<Image>("helpIcon").IsVisible);
+            Assert.True(Shown(SearchRow));
+            Host.Tap(Host.Control<Label>("searchHintLabel"));
+            Assert.True(Shown("helpIcon") && !Shown("searchHintLabel") && !Shown("searchEntry"));
+            Host.Tap(Host.Control<Image>("searchIcon"));
+            Assert.True(Shown(SearchRow));
+            Host.Tap(Host.Control<Image>("searchIcon"));
+            Assert.True(Shown("helpIcon") && !Shown("searchEntry"));
         }
 
         [Fact]

@@ -64,7 +64,7 @@ namespace SelsaFen.Tests
         [InlineData("https://s2.passport2.sylelia.com/signin?ticket=7", "melbelia://?ticket=7")]
         [InlineData("sylelia:///signin", "https://s2.passport2.sylelia.com/signin")]
         [InlineData("sylelia:///signin?redirect_uri=x", "sylelia:///signin?redirect_uri=x")]
-        [InlineData("https://example.com/", "https://melbelia.passport.sylelia.com/")]
+        [InlineData("https://example.com/", "melbelia://")]
         [InlineData("https://example.com/brakes", "https://example.com/brakes")]
         public void DeepLinksMapToTheAppsScheme(string link, string expected)
         {
@@ -76,6 +76,9 @@ namespace SelsaFen.Tests
         {
             Host.Activity.DeliverNewIntent(new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://melbelia.passport.sylelia.com/Brakes/Pads")));
             Host.Until(() => Host.LastLoaded == Host.Server.Url + "brakes/pads", "the app link's page");
+            Host.Settle();
+            Host.Activity.DeliverNewIntent(new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://example.com/")));
+            Host.Until(() => Host.LastLoaded == Host.Server.Url + Constants.StartPage, "the site's start page");
             Host.Settle();
         }
 

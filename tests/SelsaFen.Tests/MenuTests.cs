@@ -8,11 +8,11 @@ namespace SelsaFen.Tests
 {
     public class MenuTests : AppTest
     {
-        static ContentView Menu => Host.Control<ContentView>("footerContent");
+        internal static ContentView Menu => Host.Control<ContentView>("footerContent");
 
-        static MenuLabel Row(string text) => Host.Control<StackLayout>("leftStack").Descendants().OfType<MenuLabel>().First(label => label.Text == text);
+        internal static MenuLabel Row(string text) => Host.Control<StackLayout>("leftStack").Descendants().OfType<MenuLabel>().First(label => label.Text == text);
 
-        static void OpenMenu()
+        internal static void OpenMenu()
         {
             Host.Tap(Host.Control<Image>("menuButtonIcon"));
             Host.Until(() => Menu.IsVisible && Menu.TranslationX == 0, "the menu to slide in");
@@ -49,6 +49,16 @@ namespace SelsaFen.Tests
             Host.Until(() => Host.Browser.Navigation.ModalStack.LastOrDefault() is SettingsPage && !Menu.IsVisible, "the settings page");
             Host.Activity.OnBackPressed();
             Host.Until(() => Host.Browser.Navigation.ModalStack.Count == 0, "the settings page to close");
+        }
+
+        [Fact]
+        public void TheSearchRowClosesTheMenuAndOpensSearch()
+        {
+            Host.Load("brakes");
+            OpenMenu();
+            Host.Tap((View)Row("Search").Parent);
+            Host.Until(() => !Menu.IsVisible && Host.Control<Image>("closeIcon").IsVisible, "search with the menu closed");
+            Host.Tap(Host.Control<Image>("closeIcon"));
         }
 
         [Fact]

@@ -42,22 +42,31 @@ namespace SelsaFen.Tests
             Assert.Equal("App can't receive notifications.", settings.FindByName<Label>("notificationsLabel").Text);
             Host.Tap(settings.FindByName<Image>("settingsLogoImage"));
             Closed();
-
-            Host.Tap(row);
-            settings = Shown<SettingsPage>();
-            Assert.False(settings.FindByName<Switch>("enableNotificationsSwitch").IsToggled);
-            Host.Tap(settings.FindByName<StackLayout>("settingsProfileImageStack"));
-            Closed();
-            Assert.Equal(Host.Server.Url + "aboutus", Host.LastLoaded);
+            var header = Host.Control<CustomSwitch>("settingsSwitch");
+            Assert.False(header.IsToggled);
 
             Launch();
             Host.Settle();
             Assert.False(UAirship.Shared().PushManager.UserNotificationsEnabled);
+            Host.Tap(row);
+            settings = Shown<SettingsPage>();
+            Assert.False(settings.FindByName<Switch>("enableNotificationsSwitch").IsToggled);
+            settings.FindByName<Switch>("enableNotificationsSwitch").IsToggled = true;
+            Host.Tap(settings.FindByName<StackLayout>("settingsProfileImageStack"));
+            Closed();
+            Assert.Equal(Host.Server.Url + "aboutus", Host.LastLoaded);
+            Assert.True(header.IsToggled);
         }
 
         [Fact]
-        public void LosingTheConnectionShowsTheOfflineScreenThatReloadsAndClosesWhenBackOnline()
+        public void AStartOfflineOrLosingTheConnectionShowsTheOfflineScreenThatReloadsAndClosesWhenBackOnline()
         {
+            Connectivity.HostSetNetworkAccess(NetworkAccess.None);
+            Launch();
+            Shown<AppOffline>();
+            Connectivity.HostSetNetworkAccess(NetworkAccess.Internet);
+            Closed();
+            Host.Settle();
             Connectivity.HostSetNetworkAccess(NetworkAccess.None);
             var offline = Shown<AppOffline>();
             int reloads = Host.WebView.ReloadCount, stops = Host.WebView.StopCount;

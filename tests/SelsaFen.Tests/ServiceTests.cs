@@ -85,13 +85,13 @@ public class CookieServiceTests : ServiceTest
     {
         Assert.Equal(("1", Build.Serial), (Api("isMobile"), Api("XAPP-DEVICE-ID")));
         Cookies.SetCookie(new Cookie("shopper", "bo"));
-        Props["sid"] = "s13";
+        Props["JSESSIONID"] = "J-13";
         Cookies.CreateSessionCookies();
         var channel = UAirship.Shared().PushManager.ChannelId;
         Cookies.CreateChannelCookie(channel);
         Cookies.AddCartCookie("cart-13");
-        Assert.Equal(("bo", "s13", "cart-13"), (Api("shopper"), Api("sid"), Api(Constants.Cookies.CartId)));
-        Assert.Contains("shopper=bo; sid=s13; UON_GA_CID=" + channel, Native);
+        Assert.Equal(("bo", "J-13", "cart-13"), (Api("shopper"), Api("JSESSIONID"), Api(Constants.Cookies.CartId)));
+        Assert.Contains("shopper=bo; JSESSIONID=J-13; UON_GA_CID=" + channel, Native);
     }
 
     [Fact]
@@ -110,16 +110,24 @@ public class CookieServiceTests : ServiceTest
     }
 
     [Fact]
-    public async Task SignOutDropsSessionCookiesKeepsTheRestAndStaysSignedOut()
+    public void TheSignoutRowDropsAuthAndSessionCookiesOfAnyCaseKeepsTheRestAndStaysSignedOut()
     {
-        Bridge("performAppLogin", "tok-15", "shop", "sid=s15; shopper=cy");
+        Bridge("performAppLogin", "tok-15", "shop", "sid=s15; JSESSIONID=J-15; shopper=cy");
         Host.Settle();
-        Props["sid"] = "s15";
-        await Cookies.RemoveAuthorizationCookieData();
-        Assert.Equal((null, "cy"), (Api("sid"), Api("shopper")));
-        Assert.Equal((false, true), (Native.Contains("sid="), Native.Contains("shopper=cy")));
-        Assert.False(Props.ContainsKey("sid"));
-        Assert.False(HybridWebBrowser.AppMenuData.IsAuthenticated);
+        Page.FinishPageLoad();
+        Assert.Equal(("s15", "J-15"), (Props["sid"], Props["JSESSIONID"]));
+        MenuTests.OpenMenu();
+        Assert.Equal("Account", MenuTests.Row("Account").Text);
+        Forms.Application.Current.Properties["UserFirstName"] = "Cy";
+        Host.Tap((Forms.View)MenuTests.Row("Signout").Parent);
+        Host.Until(() => Host.LastLoaded == Host.Server.Url + "/customerservice", "the signout page");
+        Host.Settle();
+        Assert.Equal((null, null, "cy"), (Api("sid"), Api("JSESSIONID"), Api("shopper")));
+        Assert.Equal((false, false, true), (Native.Contains("sid="), Native.Contains("JSESSIONID="), Native.Contains("shopper=cy")));
+        Assert.False(Props.ContainsKey("sid") || Props.ContainsKey("JSESSIONID") || Props.ContainsKey("UserAuthToken") || HybridWebBrowser.AppMenuData.IsAuthenticated);
+        MenuTests.OpenMenu();
+        Assert.Equal("Account", MenuTests.Row("Account").Text);
+        Host.Tap(Host.Control<Forms.StackLayout>("leftStack").Descendants().OfType<Forms.Label>().First(label => label.Text == "Close"));
         Host.Load("shop");
         Assert.False(HybridWebBrowser.AppMenuData.IsAuthenticated);
     }
@@ -197,6 +205,13 @@ public class ChromeClientTests : ServiceTest
         video.SendCompletion();
         Assert.Equal(ScreenOrientation.Portrait, Device.RequestedOrientation);
         Assert.NotSame(frame, Page.GetChildAt(Page.ChildCount - 1));
+
+        var surface = new FrameLayout(Device) { FocusedChild = new Android.Views.SurfaceView(Device) };
+        Page.WebChromeClient.OnShowCustomView(surface, null);
+        Assert.Contains("HTMLOUT.EndOfVideoLink()", Host.LastLoaded);
+        Page.CallJavascriptInterface("HTMLOUT", "EndOfVideoLink"); // the video's 'ended' event
+        Assert.Equal(ScreenOrientation.Portrait, Device.RequestedOrientation);
+        Assert.NotSame(surface, Page.GetChildAt(Page.ChildCount - 1));
         Host.Settle();
     }
 

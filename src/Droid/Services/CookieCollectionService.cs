@@ -47,7 +47,7 @@ namespace SelsaFen.Droid.Services
 
         foreach( Cookie c in newCookieContainer )
         {
-          if (App.RemoveSessionCookieNameList.Contains(c.Name.Trim().ToLower())) continue;
+          if (App.RemoveSessionCookieNameList.Contains(c.Name.Trim().ToLower(), StringComparer.OrdinalIgnoreCase)) continue;
           ApiRequest.MyCookieContainer.Add( c );
           Android.Webkit.CookieManager.Instance.SetCookie(App.BaseCookieDomain, c.ToString());
         }
@@ -169,7 +169,7 @@ namespace SelsaFen.Droid.Services
             if(string.IsNullOrEmpty(pc.Key)) continue;
             var val = pc.Value == null ? null : pc.Value.ToString();
             if (string.IsNullOrEmpty(val)) continue;
-            if ( !App.SessionCookieNameList.Contains( pc.Key.ToLower() ) ) continue;
+            if ( !App.SessionCookieNameList.Contains( pc.Key.ToLower(), StringComparer.OrdinalIgnoreCase ) ) continue;
             var cookie = new Cookie( pc.Key , pc.Value.ToString() , "/" , App.BaseCookieDomain );
             SetCookie( cookie );
           }
@@ -203,7 +203,7 @@ namespace SelsaFen.Droid.Services
             Domain = App.BaseCookieDomain
           };
 
-          if (App.SessionCookieNameList.Contains(cFinal.Name.ToLower().Trim()))
+          if (App.SessionCookieNameList.Contains(cFinal.Name.ToLower().Trim(), StringComparer.OrdinalIgnoreCase))
           {
             Application.Current.Properties[cFinal.Name.Trim()] = cFinal.Value;
             Application.Current.SavePropertiesAsync().ConfigureAwait(false);

@@ -121,6 +121,7 @@ namespace SelsaFen.Droid.UIControls
 
                     var httpLog = new MyWebChromeClient(MyWebViewInstance);
                     MyWebViewInstance.SetWebChromeClient(httpLog);
+                    MyWebViewInstance.AddJavascriptInterface(httpLog, "HTMLOUT");
 
                     var httpWebViewClient = new MyWebViewClient();
                     httpWebViewClient.OnPageCompleted += OnPageCompleted;

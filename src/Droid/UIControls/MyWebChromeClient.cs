@@ -149,6 +149,14 @@ namespace SelsaFen.Droid.UIControls
             }
         }
 
+        // The page's script calls HTMLOUT.EndOfVideoLink() when a full-screen video ends.
+        [JavascriptInterface]
+        [Java.Interop.Export("EndOfVideoLink")]
+        public void EndOfVideoLink()
+        {
+            OnHideCustomView();
+        }
+
         public bool OnError()
         {
             return false;
