@@ -18,6 +18,8 @@ namespace SelsaFen.Tests
             Host.Until(() => Menu.IsVisible && Menu.TranslationX == 0, "the menu to slide in");
         }
 
+        internal static void CloseMenu() => Host.Tap(Host.Control<StackLayout>("leftStack").Descendants().OfType<Label>().First(label => label.Text == "Close"));
+
         [Fact]
         public void TheMenuOpensItsSectionsAndTheirPages()
         {
@@ -65,7 +67,7 @@ namespace SelsaFen.Tests
         public void CloseClosesTheMenu()
         {
             OpenMenu();
-            Host.Tap(Host.Control<StackLayout>("leftStack").Descendants().OfType<Label>().First(label => label.Text == "Close"));
+            CloseMenu();
             Host.Until(() => !Menu.IsVisible, "the menu to close");
         }
     }

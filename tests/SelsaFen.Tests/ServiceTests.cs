@@ -127,7 +127,7 @@ public class CookieServiceTests : ServiceTest
         Assert.False(Props.ContainsKey("sid") || Props.ContainsKey("JSESSIONID") || Props.ContainsKey("UserAuthToken") || HybridWebBrowser.AppMenuData.IsAuthenticated);
         MenuTests.OpenMenu();
         Assert.Equal("Account", MenuTests.Row("Account").Text);
-        Host.Tap(Host.Control<Forms.StackLayout>("leftStack").Descendants().OfType<Forms.Label>().First(label => label.Text == "Close"));
+        MenuTests.CloseMenu();
         Host.Load("shop");
         Assert.False(HybridWebBrowser.AppMenuData.IsAuthenticated);
     }
