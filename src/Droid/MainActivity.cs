@@ -153,6 +153,7 @@ namespace SelsaFen.Droid
                 InitializeCustomTab();
 
                 // Catch unhandled exceptions
+                AppDomain.CurrentDomain.UnhandledException -= HandleUnhandledExceptions;
                 AppDomain.CurrentDomain.UnhandledException += HandleUnhandledExceptions;
 
                 // Adjust view keyboard adjustment mode
@@ -230,7 +231,7 @@ namespace SelsaFen.Droid
             if (ori > 0 && transition_ori > 0 && animator_ori > 0) { return true; } else { return false; }
         }
 
-        private void HandleUnhandledExceptions(object sender, UnhandledExceptionEventArgs e)
+        private static void HandleUnhandledExceptions(object sender, UnhandledExceptionEventArgs e)
         {
             if (!App.SavedCookiesOnSleep) { try { SelsaFen.Helpers.RollbarHelper.SendRollbarData(e.ExceptionObject as System.Exception); } catch { } }
         }

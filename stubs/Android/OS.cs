@@ -10,7 +10,8 @@ namespace Android.OS
     {
         public static string Manufacturer { get; set; } = "Google"; // host: the device maker
         public static string Serial { get; set; } = "unknown"; // host: the device serial
-        public static string GetSerial() => Serial;
+        // From Android 10 on, only privileged apps may read the serial.
+        public static string GetSerial() => VERSION.SdkInt >= BuildVersionCodes.Q ? throw new System.Security.SecurityException("getSerial: The app does not meet the requirements to access device identifiers.") : Serial;
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.Q; // host: the Android version

@@ -37,6 +37,7 @@ namespace SelsaFen.Tests
         [Fact]
         public void ThePagesTypeAheadSearchesItsTermAndSearchStaysOpenOnOtherPages()
         {
+            Host.Load("brakes");
             var loads = Host.WebView.LoadedUrls.Count;
             Host.WebView.CallJavascriptInterface("jsBridge", "typeAheadElevated", "rotors");
             Assert.Equal("rotors", Host.Control<CustomEntry>("searchEntry").Text);

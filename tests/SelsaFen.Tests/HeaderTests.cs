@@ -37,6 +37,22 @@ namespace SelsaFen.Tests
         }
 
         [Fact]
+        public void ARendererMadeLaterForANewElementGetsThePageEvents()
+        {
+            var element = new HybridWebView();
+            Uri started = null;
+            element.OnPageInit += (sender, e) => started = e.Url;
+            new Droid.UIControls.HybridWebViewRenderer(Host.Activity).SetElement(element);
+            try
+            {
+                Host.WebView.LoadUrl(Host.Server.Url + "brakes");
+                Assert.Equal(new Uri(Host.Server.Url + "brakes"), started);
+            }
+            finally { new Droid.UIControls.HybridWebViewRenderer(Host.Activity).SetElement(Host.Control<HybridWebView>("hybridWebView")); }
+            Host.Load("brakes");
+        }
+
+        [Fact]
         public void BackWalksTheHistoryAndThenSendsTheAppToTheBackground()
         {
             Host.Load("cart/empty");

@@ -59,6 +59,11 @@ public class PageBridgeTests : ServiceTest
     [Fact]
     public void LoginStoresAuthAndCookiesAndOpensTheRedirectSignedIn()
     {
+        Page.LoadUrl("https://parts.example/login"); // a page from elsewhere gets no answer
+        Host.Settle();
+        Bridge("performAppLogin", "tok-12", "account/x", "sid=s12; shopper=ann");
+        Assert.Equal(("https://parts.example/login", false), (Host.LastLoaded, Props.ContainsKey("UserAuthToken")));
+        Host.Load("shop");
         Bridge("performAppLogin", "tok-12", "account/x", "sid=s12; shopper=ann");
         Host.Settle();
         Assert.Equal(Host.Server.Url + "account/x", Host.LastLoaded);
@@ -256,6 +261,7 @@ public class PlatformServiceTests : ServiceTest
         (Build.Serial, var serial) = ("R58M40", Build.Serial);
         try { Assert.Equal("R58M40", Platform.GetUniqueDeviceId()); }
         finally { Build.Serial = serial; }
+        Assert.Equal("", Platform.GetUniqueDeviceId()); // Android 10 keeps the serial from the app: no id, not "unknown"
     }
 
     [Theory]

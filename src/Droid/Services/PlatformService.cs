@@ -42,6 +42,7 @@ namespace SelsaFen.Droid.Services
                     }
                     catch
                     {
+                        id = string.Empty;
                     }
                 }
 
@@ -361,8 +362,7 @@ namespace SelsaFen.Droid.Services
                         foreach (var file in files)
                             success = DeleteFile(new File(fi, file)) && success;
                     }
-                    else
-                        success = fi.Delete();
+                    success = fi.Delete() && success;
                 }
             }
             catch (Exception e)

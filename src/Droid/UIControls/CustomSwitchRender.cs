@@ -32,7 +32,8 @@ namespace SelsaFen.Droid.UIControls
     {
       try
       {
-        ( ( Switch ) Control ).CheckedChange -= OnToggledEvent;
+        if( Control != null )
+          ( ( Switch ) Control ).CheckedChange -= OnToggledEvent;
         base.Dispose( disposing );
       }
       catch( Exception e )

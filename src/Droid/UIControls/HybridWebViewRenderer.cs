@@ -26,6 +26,7 @@ namespace SelsaFen.Droid.UIControls
     public class HybridWebViewRenderer : ViewRenderer<HybridWebView, WebView>
     {
         static WebView webViewInstance;
+        static HybridWebViewRenderer currentRenderer; // the renderer of the newest element: the one page events go to
 
 		[Obsolete("This constructor is obsolete as of version 2.5. Please use EntryRenderer(Context) instead.")]
 		public HybridWebViewRenderer() {
@@ -36,6 +37,9 @@ namespace SelsaFen.Droid.UIControls
         }
 
         public static WebView MyWebViewInstance { get => webViewInstance; set => webViewInstance = value; }
+
+        // The page the web view started last, whose script the JavaScript bridge answers.
+        internal static Uri PageUrl { get; private set; }
 
         public static void NavigateToUrl(string url)
         {
@@ -112,6 +116,9 @@ namespace SelsaFen.Droid.UIControls
         {
             try
             {
+                if (e.NewElement != null)
+                    currentRenderer = this;
+
 				if (MyWebViewInstance == null)
                 {
                     DependencyService.Get<ICookieCollectionService>().CreateDisplayCookies();
@@ -124,8 +131,8 @@ namespace SelsaFen.Droid.UIControls
                     MyWebViewInstance.AddJavascriptInterface(httpLog, "HTMLOUT");
 
                     var httpWebViewClient = new MyWebViewClient();
-                    httpWebViewClient.OnPageCompleted += OnPageCompleted;
-					httpWebViewClient.OnPageInit += OnPageInit;
+                    httpWebViewClient.OnPageCompleted += (sender, args) => currentRenderer.OnPageCompleted(sender, args);
+					httpWebViewClient.OnPageInit += (sender, args) => currentRenderer.OnPageInit(sender, args);
 
                     MyWebViewInstance.Settings.JavaScriptEnabled = true;
                     MyWebViewInstance.Settings.JavaScriptCanOpenWindowsAutomatically = true;
@@ -300,6 +307,7 @@ namespace SelsaFen.Droid.UIControls
         {
             try
             {
+                PageUrl = ose?.Url;
                 if (ose?.Url != null && ose.Url.AbsoluteUri.ToLower().Contains(Constants.WikiUrl) || ose?.Url != null && ose.Url.AbsoluteUri.ToLower().Contains(Constants.Manifest))
                 {
                     MyWebViewInstance.SetLayerType(LayerType.Hardware, null);

@@ -21,13 +21,20 @@ namespace SelsaFen.Droid.UIControls
         public event Action<OpenExternalLinkEventArgs> OpenExternalLinkElevated;
         public event Action<PerformAppLoginEventArgs> PerformAppLoginElevated;
 
+        // Only the site's own pages may call the app: a page from anywhere else gets no answer.
+        static bool FromSite()
+        {
+            var host = HybridWebViewRenderer.PageUrl?.Host ?? string.Empty;
+            return host == new Uri(App.BaseUrl).Host || host.EndsWith("." + App.BaseDomain);
+        }
+
         [JavascriptInterface]
         [Export("invokeAction")]
         public void InvokeAction(string data)
         {
             try
             {
-                if (hybridWebViewRenderer.TryGetTarget(out var renderer))
+                if (FromSite() && hybridWebViewRenderer.TryGetTarget(out var renderer))
                     renderer.Element?.InvokeAction(data);
             }
             catch (Exception ex)
@@ -40,28 +47,28 @@ namespace SelsaFen.Droid.UIControls
         [Export("typeAheadElevated")]
         public void OnTypeAheadElevated(string searchTerm)
         {
-            TypeAheadElevated?.Invoke(new TypeAheadElevatedEventArgs { SearchTerm = searchTerm });
+            if (FromSite()) TypeAheadElevated?.Invoke(new TypeAheadElevatedEventArgs { SearchTerm = searchTerm });
         }
 
         [JavascriptInterface]
         [Export("forceCartCountUpdate")]
         public void OnForceCartCountUpdate()
         {
-            ForceCartCountUpdate?.Invoke();
+            if (FromSite()) ForceCartCountUpdate?.Invoke();
         }
 
         [JavascriptInterface]
         [Export("openExternalLink")]
         public void OnOpenExternalLink(string url)
         {
-            OpenExternalLinkElevated?.Invoke(new OpenExternalLinkEventArgs { Url = url });
+            if (FromSite()) OpenExternalLinkElevated?.Invoke(new OpenExternalLinkEventArgs { Url = url });
         }
 
         [JavascriptInterface]
         [Export("performAppLogin")]
         public void OnPerformAppLogin(string authValue, string redirectUrl, string cookies)
         {
-            PerformAppLoginElevated?.Invoke(new PerformAppLoginEventArgs { AuthValue = authValue, RedirectUrl = redirectUrl, Cookies = cookies });
+            if (FromSite()) PerformAppLoginElevated?.Invoke(new PerformAppLoginEventArgs { AuthValue = authValue, RedirectUrl = redirectUrl, Cookies = cookies });
         }
     }
 }

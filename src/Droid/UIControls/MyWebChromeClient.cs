@@ -22,6 +22,7 @@ namespace SelsaFen.Droid.UIControls
         private readonly WebView _activityVideoView;
         private bool _customViewShowing;
         private FrameLayout _videoViewContainer;
+        private ICustomViewCallback _customViewCallback;
 
         #endregion
 
@@ -103,6 +104,7 @@ namespace SelsaFen.Droid.UIControls
                     View focusedChild = frameLayout.FocusedChild;
                     _customViewShowing = true;
                     VideoViewContainer = frameLayout;
+                    _customViewCallback = callback;
 
                     MainActivity.Instance.RequestedOrientation = ScreenOrientation.FullSensor;
 
@@ -171,13 +173,14 @@ namespace SelsaFen.Droid.UIControls
                     MainActivity.Instance.RunOnUiThread(EnableBaseWebView);
                     MainActivity.Instance.RunOnUiThread(RemoveVideView);
                     MainActivity.Instance.RunOnUiThread(ResetVisibility);
+                    var callback = _customViewCallback;
+                    MainActivity.Instance.RunOnUiThread(() => callback?.OnCustomViewHidden());
 
-                    MainActivity.Instance.RequestedOrientation = ScreenOrientation.Portrait;
+                    MainActivity.Instance.RunOnUiThread(() => MainActivity.Instance.RequestedOrientation = ScreenOrientation.Portrait);
 
                     new Thread(HandlePath).Start();
 
                     _customViewShowing = false;
-                    VideoViewContainer = null;
                 }
             }
             catch (Exception ex)
@@ -230,6 +233,7 @@ namespace SelsaFen.Droid.UIControls
         private void RemoveVideView()
         {
             BaseWebView.RemoveView(VideoViewContainer);
+            VideoViewContainer = null;
         }
 
         private void ResetVisibility()
