@@ -225,15 +225,15 @@ namespace SelsaFen
             {
                 AppOffline offlinePage = new AppOffline();
 
-                if (AppOffline && App.Current.MainPage.Navigation.ModalStack.Count == 0)
+                if (AppOffline && !(App.Current.MainPage.Navigation.ModalStack.LastOrDefault() is AppOffline))
                 {
                     await Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(offlinePage);
                 }
-                else if (AppOffline == true && App.Current.MainPage.Navigation.ModalStack.Count == 1)
+                else if (AppOffline == true)
                 {
-                    ((AppOffline)Xamarin.Forms.Application.Current.MainPage.Navigation.ModalStack[0]).Reset();
+                    ((AppOffline)Xamarin.Forms.Application.Current.MainPage.Navigation.ModalStack.Last()).Reset();
                 }
-                else if (AppOffline == false && App.Current.MainPage.Navigation.ModalStack.Count > 0)
+                else if (AppOffline == false && App.Current.MainPage.Navigation.ModalStack.LastOrDefault() is AppOffline)
                 {
                     await Xamarin.Forms.Application.Current.MainPage.Navigation.PopModalAsync();
                 }
@@ -250,7 +250,7 @@ namespace SelsaFen
 
             try
             {
-                url = uri == null ? "https://melbelia.passport.sylelia.com/" : uri.OriginalString.ToLower().Trim();
+                url = uri == null ? "https://melbelia.passport.sylelia.com/" : uri.OriginalString.Trim();
 
                 if (url.Contains("https://melbelia.passport.sylelia.com/"))
                 {
@@ -286,7 +286,7 @@ namespace SelsaFen
                 }
                 else if (url.Contains("sylelia://") && !url.Contains("?redirect_uri="))
                 {
-                    url = url.Replace("sylelia://", "https://s2.passport2.sylelia.com");
+                    url = url.Replace("sylelia://", "https://s2.passport2.sylelia.com/");
                 }
                 else if (uri?.AbsolutePath == "/" && !uri.Host.StartsWith("sylelia"))
                 {

@@ -66,10 +66,10 @@ namespace SelsaFen.UIControls
         {
             try
             {
+                Cookies = args.Cookies;
                 if (_onNavigated != null)
                 {
                     _onNavigated(this, args);
-                    Cookies = args.Cookies;
                 }
             }
             catch (Exception ex)

@@ -119,7 +119,7 @@ namespace SelsaFen.Views
                 SetMenu();
                 if (url.Contains(App.LogInRoute))
                 {
-                    var routeSplit = uri.Query.Split('=');
+                    var routeSplit = uri.Query.Split('&')[0].Split('=');
                     if (AppMenuData.Authentication.IsAuthenticated)
                     {
                         if (PropertyDictionary.ContainsKey(App.KBN_Metro_Session_Cookie_Name))
@@ -135,7 +135,7 @@ namespace SelsaFen.Views
                             };
                             DependencyService.Get<ICookieCollectionService>().SetCookie(_cookie);
                             DependencyService.Get<IWebBrowserService>().StopLoading();
-                            Uri NewLocation = new System.Uri($"{App.BaseUrl}{System.Net.WebUtility.UrlDecode(routeSplit[1]).TrimStart('/')}");
+                            Uri NewLocation = new System.Uri($"{App.BaseUrl}{System.Net.WebUtility.UrlDecode(routeSplit.Length > 1 ? routeSplit[1] : string.Empty).TrimStart('/')}");
                             GotoWVPage(NewLocation.OriginalString);
                         }
                     }

@@ -149,7 +149,7 @@ namespace SelsaFen.Views
                     if (secondaryItems != null && secondaryItems.Y > 0 && pMenuLabel.ActionListItem.State == MenuItemState.Open)
                     {
                         var scrollView = ((CustomScrollView)footerContent.Content);
-                            await scrollView.ScrollToAsync(scrollView.X,
+                            await scrollView.ScrollToAsync(scrollView.ScrollX,
                             DependencyService.Get<IDisplayService>().GetMenuScrollToPosition(secondaryItems.Y, pMenuLabel.Height), true);
                     }
 

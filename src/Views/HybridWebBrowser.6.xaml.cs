@@ -63,8 +63,8 @@ namespace SelsaFen.Views {
                     global::Xamarin.Forms.AbsoluteLayout.SetLayoutBounds(this.menuButtonIcon, new global::Xamarin.Forms.Rectangle(0.02, row, 0.08, 0.05));
                     global::Xamarin.Forms.AbsoluteLayout.SetLayoutFlags(this.menuButtonIcon, global::Xamarin.Forms.AbsoluteLayoutFlags.All);
                     this.homeIcon.Source = global::Xamarin.Forms.ImageSource.FromStream(() => SelsaFen.Helpers.ImageHelper.GetImageStream(global::SelsaFen.Helpers.ImageHelper.HomeIcon));
-                    global::Xamarin.Forms.AbsoluteLayout.SetLayoutBounds(this.menuButtonIcon, new global::Xamarin.Forms.Rectangle(0.02, row, 0.08, 0.05));
-                    global::Xamarin.Forms.AbsoluteLayout.SetLayoutFlags(this.menuButtonIcon, global::Xamarin.Forms.AbsoluteLayoutFlags.All);
+                    global::Xamarin.Forms.AbsoluteLayout.SetLayoutBounds(this.homeIcon, new global::Xamarin.Forms.Rectangle(0.02, row, 0.08, 0.05));
+                    global::Xamarin.Forms.AbsoluteLayout.SetLayoutFlags(this.homeIcon, global::Xamarin.Forms.AbsoluteLayoutFlags.All);
                     global::Xamarin.Forms.AbsoluteLayout.SetLayoutBounds(this.helpIcon, new global::Xamarin.Forms.Rectangle(0.96, row, 0.08, 0.05));
                     global::Xamarin.Forms.AbsoluteLayout.SetLayoutFlags(this.helpIcon, global::Xamarin.Forms.AbsoluteLayoutFlags.All);
                     global::Xamarin.Forms.AbsoluteLayout.SetLayoutBounds(this.closeIcon, new global::Xamarin.Forms.Rectangle(0.96, row, 0.08, 0.05));
@@ -157,7 +157,7 @@ namespace SelsaFen.Views {
         }
 
         private async void ShowNavigator(object sender, EventArgs e) {
-            await global::Xamarin.Essentials.Share.RequestAsync(new ShareTextRequest { Text = "Here: " + HybridWebBrowser.CurrentUrl.ToString().ToLower() });
+            await global::Xamarin.Essentials.Share.RequestAsync(new ShareTextRequest { Text = "Here: " + HybridWebBrowser.CurrentUrl.ToString() });
         }
 
         private void NavigateToSearch(global::Xamarin.Forms.TextChangedEventArgs args) {

@@ -44,7 +44,7 @@ namespace SelsaFen.Views {
 
                 HamburgerMenu.MenuItems.Add(
                     new Models.ActionListItem {
-                        NavigateUrl = "/giftcards",
+                        NavigateUrl = "/help-and-support",
                         PrimaryActionType = Enums.MenuItemTypeEnum.NavigateToUrl,
                         CreatedAt = DateTime.Now,
                         DisplayName = "Help",
@@ -218,7 +218,7 @@ namespace SelsaFen.Views {
                     
                     var brandImage = new Image {
                         Source = ImageSource.FromStream(() => {
-                            return this.GetType().GetTypeInfo().Assembly.GetManifestResourceStream($"SelsaFen.Images.{ item.ImagePathSelected}");
+                            return this.GetType().GetTypeInfo().Assembly.GetManifestResourceStream($"SelsaFen.Images.{ item.ImagePathSelected ?? item.ImagePath}");
                         }) ,
                         Margin = new Thickness(10, 0, 0, 0),
                         HorizontalOptions = LayoutOptions.Start,

@@ -125,7 +125,7 @@ public partial class HybridWebBrowser : ContentPage
 
                 waitingModalHidden = true;
                 
-                if (webView.Opacity < 1) return;
+                if (webView.Opacity < 1 && !webView.AnimationIsRunning(nameof(ViewExtensions.FadeTo))) return;
                 
                 if (App.DoAnimations) 
                     await webView.FadeTo(0, 200);

@@ -409,4 +409,10 @@ namespace Xamarin.Forms
             return Task.FromResult(false);
         }
     }
+
+    public static class AnimationExtensions
+    {
+        // Animations here finish at once, so none is ever still running.
+        public static bool AnimationIsRunning(this IAnimatable self, string handle) => false;
+    }
 }

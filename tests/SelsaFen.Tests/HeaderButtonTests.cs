@@ -59,7 +59,7 @@ namespace SelsaFen.Tests
             Host.Load("Brakes/Pads");
             Assert.True(Host.Control<Image>("shareIcon").IsVisible);
             Host.Tap(Host.Control<Image>("shareIcon"));
-            Assert.Equal("Here: " + Host.Server.Url + "brakes/pads", Share.Requests.Last().Text);
+            Assert.Equal("Here: " + Host.Server.Url + "Brakes/Pads", Share.Requests.Last().Text);
             Host.Load("ft/admin");
             Assert.False(Host.Control<Image>("shareIcon").IsVisible);
         }

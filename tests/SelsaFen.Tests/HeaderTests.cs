@@ -24,14 +24,18 @@ namespace SelsaFen.Tests
             Assert.Equal(webViewHeight, WebViewBounds.Height);
             Assert.Equal(searchShown, Host.Control<CustomEntry>("searchEntry").IsVisible);
             Assert.Equal(webViewHeight < 1, Host.Control<Image>("cartIcon").IsVisible);
+            Assert.Equal(new Rectangle(.02, .03, .08, .05), AbsoluteLayout.GetLayoutBounds(Host.Control<Image>("homeIcon")));
         }
 
-        [Fact]
-        public void TheLoginRouteOfASignedInUserGoesOnToItsTarget()
+        [Theory]
+        [InlineData("login?returnurl=%2Fbrakes%2Fpads", "brakes/pads")]
+        [InlineData("login?returnurl=%2Fbrakes&src=mail", "brakes")]
+        [InlineData("login", "")]
+        public void TheLoginRouteOfASignedInUserGoesOnToItsTarget(string login, string target)
         {
             Application.Current.Properties[App.KBN_Metro_Session_Cookie_Name] = "ticket-1";
-            Host.Load("login?returnurl=%2Fbrakes%2Fpads");
-            Host.Until(() => Host.LastLoaded == Host.Server.Url + "brakes/pads", "the login target");
+            Host.Load(login);
+            Host.Until(() => Host.LastLoaded == Host.Server.Url + target, "the login target");
             Application.Current.Properties.Remove(App.KBN_Metro_Session_Cookie_Name);
             Host.Settle();
         }
@@ -70,7 +74,7 @@ namespace SelsaFen.Tests
         }
 
         [Theory]
-        [InlineData("https://melbelia.passport.sylelia.com/Brakes", "melbelia://brakes")]
+        [InlineData("https://melbelia.passport.sylelia.com/Brakes?ref=Mail", "melbelia://Brakes?ref=Mail")]
         [InlineData("https://melbelia.passport2.sylelia.com/brakes", "melbelia://brakes")]
         [InlineData("https://pilot.melbelia.passport.sylelia.com/brakes", "melbelia://brakes")]
         [InlineData("http://apps.melbelia.passport.sylelia.com/brakes", "melbelia://brakes")]
@@ -78,7 +82,7 @@ namespace SelsaFen.Tests
         [InlineData("melbelia://melbelia.passport.sylelia.com/brakes", "melbelia://brakes")]
         [InlineData("https://link.melbelia.example/brakes", "melbelia://brakes")]
         [InlineData("https://s2.passport2.sylelia.com/signin?ticket=7", "melbelia://?ticket=7")]
-        [InlineData("sylelia:///signin", "https://s2.passport2.sylelia.com/signin")]
+        [InlineData("sylelia://signin", "https://s2.passport2.sylelia.com/signin")]
         [InlineData("sylelia:///signin?redirect_uri=x", "sylelia:///signin?redirect_uri=x")]
         [InlineData("https://example.com/", "melbelia://")]
         [InlineData("https://example.com/brakes", "https://example.com/brakes")]
@@ -91,7 +95,7 @@ namespace SelsaFen.Tests
         public void AnAppLinkReachingTheRunningActivityOpensItsPage()
         {
             Host.Activity.DeliverNewIntent(new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://melbelia.passport.sylelia.com/Brakes/Pads")));
-            Host.Until(() => Host.LastLoaded == Host.Server.Url + "brakes/pads", "the app link's page");
+            Host.Until(() => Host.LastLoaded == Host.Server.Url + "Brakes/Pads", "the app link's page");
             Host.Settle();
             Host.Activity.DeliverNewIntent(new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://example.com/")));
             Host.Until(() => Host.LastLoaded == Host.Server.Url + Constants.StartPage, "the site's start page");
