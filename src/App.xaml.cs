@@ -177,22 +177,22 @@ namespace SelsaFen
         public const string SiteUrlSetting = "SELSAFEN_SITE_URL";
 
         // Properties keys of the signed-in user (PerformAppLogin stores the first under PreferenceKeys.AuthValue).
-        public static string KBN_Metro_Session_Cookie_Name { get; } = "UserAuthToken";
-        public static string KBN_Metro_Session_First_Name { get; } = "UserFirstName";
+        public static string UserAuthTokenKey { get; } = "UserAuthToken";
+        public static string UserFirstNameKey { get; } = "UserFirstName";
         public static string CartVolumeCookieKey { get; } = "CartVolume";
 
         // Site paths: CartWidgetDetails answers the cart count; the routes are lower-case paths the header reacts to.
-        public static string CartWidgetDetails { get; } = "apps/cart/count";
+        public static string CartCountPath { get; } = "apps/cart/count";
         public static string LogInRoute { get; } = "/login";
-        public static string MyGHome { get; } = "/account";
-        public static string Myginfo { get; } = "account/info";
-        public static string paymethods { get; } = "/account/paymethods";
+        public static string AccountRoute { get; } = "/account";
+        public static string AccountInfoRoute { get; } = "account/info";
+        public static string PayMethodsRoute { get; } = "/account/paymethods";
         public static string Cart { get; } = "/cart";
-        public static string emptycart { get; } = "/cart/empty";
+        public static string EmptyCartRoute { get; } = "/cart/empty";
         public static string BillDetail { get; } = "/billdetail";
         public static string ServiceOrder { get; } = "/serviceorder";
         public static string NewServiceRoute { get; } = "/service/new";
-        public static string customerservice { get; } = "/customerservice";
+        public static string CustomerServiceRoute { get; } = "/customerservice";
 
 
         static public HybridWebBrowser HybridWebBrowser { get; } = new HybridWebBrowser();

@@ -21,7 +21,7 @@ namespace SelsaFen.Views
         //constructor
         static HybridWebBrowser()
         {
-            AppMenuData2 = new AppMenuResult();
+            appMenuData = new AppMenuResult();
             cachedAlphabetSquareSize = 40;
             cachedCurrentUrl = new System.Uri(App.BaseUrl);
             waitingModalHidden = false;
@@ -34,7 +34,7 @@ namespace SelsaFen.Views
         //events
         void OnBackTapped(object sender, EventArgs e)
         {
-            AnimateMenu();
+            FadeOutLoader();
         }
 
         void ClosePage()
@@ -43,7 +43,7 @@ namespace SelsaFen.Views
         }
 
         //methods
-        async void AnimateMenu()
+        async void FadeOutLoader()
         {
             try
             {
@@ -79,39 +79,39 @@ namespace SelsaFen.Views
             try
             {
 
-                var PropertyDictionary = Application.Current.Properties;
-                string AuthCookieValue = string.Empty;
-                string CartVolume = string.Empty;
+                var properties = Application.Current.Properties;
+                string authToken = string.Empty;
+                string cartCount = string.Empty;
 
-                if (PropertyDictionary.ContainsKey(App.KBN_Metro_Session_Cookie_Name))
+                if (properties.ContainsKey(App.UserAuthTokenKey))
                 {
-                    AuthCookieValue = PropertyDictionary[App.KBN_Metro_Session_Cookie_Name].ToString();
+                    authToken = properties[App.UserAuthTokenKey].ToString();
                 }
-                var cart_volume = PropertyDictionary.ContainsKey(App.CartVolumeCookieKey) ? PropertyDictionary[App.CartVolumeCookieKey]?.ToString() : null;
-                if (cart_volume.IsNotNoE())
-                    CartVolume = cart_volume;
+                var storedCartCount = properties.ContainsKey(App.CartVolumeCookieKey) ? properties[App.CartVolumeCookieKey]?.ToString() : null;
+                if (storedCartCount.IsNotNoE())
+                    cartCount = storedCartCount;
                 else
                 {
                     using (var request = new ApiRequest())
                     {
-                        int? cart_count = await request.Get<int?>(App.BaseUrl + App.CartWidgetDetails);
-                        if (cart_count.HasValue) CartVolume = cart_count.ToString();
+                        int? siteCartCount = await request.Get<int?>(App.BaseUrl + App.CartCountPath);
+                        if (siteCartCount.HasValue) cartCount = siteCartCount.ToString();
                     }
 
                 }
-                var AppMenuData = new AppHeaderDetailResponse()
+                var headerDetails = new AppHeaderDetailResponse()
                 {
                     Authentication = {
-                        FirstName = PropertyDictionary.ContainsKey(App.KBN_Metro_Session_First_Name) ? PropertyDictionary[App.KBN_Metro_Session_First_Name]?.ToString() : string.Empty,
-                        IsAuthenticated = !string.IsNullOrEmpty(AuthCookieValue)
+                        FirstName = properties.ContainsKey(App.UserFirstNameKey) ? properties[App.UserFirstNameKey]?.ToString() : string.Empty,
+                        IsAuthenticated = !string.IsNullOrEmpty(authToken)
 
                     },
-                    CartCount = !string.IsNullOrEmpty(CartVolume) ? Convert.ToInt32(CartVolume) : 0
+                    CartCount = !string.IsNullOrEmpty(cartCount) ? Convert.ToInt32(cartCount) : 0
                 };
 
-                HybridWebBrowser.AppMenuData.IsAuthenticated = AppMenuData.Authentication.IsAuthenticated;
-                HybridWebBrowser.AppMenuData.FirstName = AppMenuData.Authentication.FirstName;
-                HybridWebBrowser.CartVolume = AppMenuData.CartCount;
+                HybridWebBrowser.AppMenuData.IsAuthenticated = headerDetails.Authentication.IsAuthenticated;
+                HybridWebBrowser.AppMenuData.FirstName = headerDetails.Authentication.FirstName;
+                HybridWebBrowser.CartVolume = headerDetails.CartCount;
                 var url = System.Net.WebUtility.UrlDecode(uri.PathAndQuery.ToLower());
 
                 BuildMenu();
@@ -120,70 +120,65 @@ namespace SelsaFen.Views
                 if (url.Contains(App.LogInRoute))
                 {
                     var routeSplit = uri.Query.Split('&')[0].Split('=');
-                    if (AppMenuData.Authentication.IsAuthenticated)
+                    if (headerDetails.Authentication.IsAuthenticated)
                     {
-                        if (PropertyDictionary.ContainsKey(App.KBN_Metro_Session_Cookie_Name))
+                        if (properties.ContainsKey(App.UserAuthTokenKey))
                         {
-                            var _cookie = new System.Net.Cookie()
+                            var authCookie = new System.Net.Cookie()
                             {
-                                Name = App.KBN_Metro_Session_Cookie_Name,
-                                Value = PropertyDictionary[App.KBN_Metro_Session_Cookie_Name].ToString(),
+                                Name = App.UserAuthTokenKey,
+                                Value = properties[App.UserAuthTokenKey].ToString(),
                                 Expired = false,
                                 Expires = DateTime.Now.AddDays(7),
                                 Domain = App.FullCookieDomain,
                                 Path = "/"
                             };
-                            DependencyService.Get<ICookieCollectionService>().SetCookie(_cookie);
+                            DependencyService.Get<ICookieCollectionService>().SetCookie(authCookie);
                             DependencyService.Get<IWebBrowserService>().StopLoading();
-                            Uri NewLocation = new System.Uri($"{App.BaseUrl}{System.Net.WebUtility.UrlDecode(routeSplit.Length > 1 ? routeSplit[1] : string.Empty).TrimStart('/')}");
-                            GotoWVPage(NewLocation.OriginalString);
+                            Uri redirectUri = new System.Uri($"{App.BaseUrl}{System.Net.WebUtility.UrlDecode(routeSplit.Length > 1 ? routeSplit[1] : string.Empty).TrimStart('/')}");
+                            GotoWVPage(redirectUri.OriginalString);
                         }
                     }
 
                 }
-                else if (url.Contains(App.MyGHome) && (!url.Contains(App.paymethods) && !url.Contains(App.Myginfo)) && !AppMenuData.Authentication.IsAuthenticated)
+                else if (url.Contains(App.AccountRoute) && (!url.Contains(App.PayMethodsRoute) && !url.Contains(App.AccountInfoRoute)) && !headerDetails.Authentication.IsAuthenticated)
                 {
-                    WebViewNavigationStarted_Stage1(please_hide_myg_menu: true);
+                    ShowHeader(hideSearch: true);
                 }
                 else
-                if (url == App.paymethods)
+                if (url == App.PayMethodsRoute)
                 {
-                    WebViewNavigationStarted_Stage2();
-                    GotoWVPage($"{App.BaseUrl}{App.Myginfo}");
+                    HideHeader();
+                    GotoWVPage($"{App.BaseUrl}{App.AccountInfoRoute}");
                 }
                 else
-                if (url.Contains(App.Cart) && !url.Contains(App.emptycart))
+                if (url.Contains(App.Cart) && !url.Contains(App.EmptyCartRoute))
                 {
-                    WebViewNavigationStarted_Stage1(please_hide_myg_menu: true);
+                    ShowHeader(hideSearch: true);
                 }
                 else if (url.Contains(App.BillDetail) || url.Contains(App.ServiceOrder))
                 {
-                    WebViewNavigationStarted_Stage1(please_hide_myg_menu: true);
+                    ShowHeader(hideSearch: true);
                 }
-                else if (url.Contains(App.NewServiceRoute) || url.Contains(App.customerservice))
+                else if (url.Contains(App.NewServiceRoute) || url.Contains(App.CustomerServiceRoute))
                 {
-                    WebViewNavigationStarted_Stage2();
+                    HideHeader();
                 }
                 else
-                if (url == App.emptycart)
+                if (url == App.EmptyCartRoute)
                 {
                     HistoryItems.Clear();
-                    WebViewNavigationStarted_Stage2();
+                    HideHeader();
                     modalLoaderShown = false;
                 }
 
                 else if (IsSearchOpen)
-                    WebViewNavigationStarted_Stage1();
+                    ShowHeader();
                 else
                 {
-                    WebViewNavigationStarted_Stage1();
+                    ShowHeader();
                     BuildMenu();
                 }
-
-
-                PropertyDictionary = null;
-                AuthCookieValue = null;
-                CartVolume = null;
             }
             catch (Exception exc)
             {

@@ -61,7 +61,7 @@ namespace SelsaFen.Views
 
         void OnShareTapped(object sender, EventArgs e)
         {
-            ShowNavigator(sender, e);
+            ShareCurrentUrl(sender, e);
         }
 
         void OnHomeTapped(object sender, EventArgs e)
@@ -71,7 +71,7 @@ namespace SelsaFen.Views
 
         void OnAccountTapped(object sender, EventArgs e)
         {
-            LoadUrl(App.BaseUrl + App.MyGHome.TrimStart('/'));
+            LoadUrl(App.BaseUrl + App.AccountRoute.TrimStart('/'));
         }
 
         void OnCartTapped(object sender, EventArgs e)

@@ -29,22 +29,22 @@ namespace SelsaFen.Views {
                     double row = 0.03;
                     HybridWebBrowser.AlphabetSquareSize = System.Convert.ToInt32((this.firstColumn.Width.Value / 6));
                     if ((global::Xamarin.Forms.Application.Current.MainPage.Width >= 700)) {
-                        this.MediumMargin = 24;
-                        this.CurrentIndex = 22;
+                        this.MenuFontSize = 24;
+                        this.SubMenuFontSize = 22;
                         this.LargeMargin = 32;
-                        this.ContentPadding = 16;
+                        this.CartBadgeFontSize = 16;
                     }
                     else if ((global::Xamarin.Forms.Application.Current.MainPage.Width >= 375)) {
-                        this.MediumMargin = 16;
-                        this.CurrentIndex = 18;
+                        this.MenuFontSize = 16;
+                        this.SubMenuFontSize = 18;
                         this.LargeMargin = 30;
-                        this.ContentPadding = 14;
+                        this.CartBadgeFontSize = 14;
                     }
                     else {
-                        this.MediumMargin = 14;
-                        this.CurrentIndex = 12;
+                        this.MenuFontSize = 14;
+                        this.SubMenuFontSize = 12;
                         this.LargeMargin = 24;
-                        this.ContentPadding = 10;
+                        this.CartBadgeFontSize = 10;
                     }
                     this.backIcon.Source = global::Xamarin.Forms.ImageSource.FromStream(() => SelsaFen.Helpers.ImageHelper.GetImageStream(global::SelsaFen.Helpers.ImageHelper.BackIcon));
                     this.closeIcon.Source = global::Xamarin.Forms.ImageSource.FromStream(() => SelsaFen.Helpers.ImageHelper.GetImageStream(global::SelsaFen.Helpers.ImageHelper.CloseIcon));
@@ -78,32 +78,32 @@ namespace SelsaFen.Views {
                     this.clearIcon.Source = global::Xamarin.Forms.ImageSource.FromStream(() => SelsaFen.Helpers.ImageHelper.GetImageStream(global::SelsaFen.Helpers.ImageHelper.ClearIcon));
                     global::Xamarin.Forms.AbsoluteLayout.SetLayoutBounds(this.clearIcon, new global::Xamarin.Forms.Rectangle(0.02, row, 0.08, 0.05));
                     global::Xamarin.Forms.AbsoluteLayout.SetLayoutFlags(this.clearIcon, global::Xamarin.Forms.AbsoluteLayoutFlags.All);
+                    global::Xamarin.Forms.TapGestureRecognizer tapClear = new TapGestureRecognizer();
+                    tapClear.Tapped += this.OnClearTapped;
+                    this.clearIcon.GestureRecognizers.Add(tapClear);
                     global::Xamarin.Forms.TapGestureRecognizer tapBack = new TapGestureRecognizer();
-                    tapBack.Tapped += this.OnClearTapped;
-                    this.clearIcon.GestureRecognizers.Add(tapBack);
-                    global::Xamarin.Forms.TapGestureRecognizer tapCloseButton = new TapGestureRecognizer();
-                    tapCloseButton.Tapped += this.OnBackTapped;
-                    this.backIcon.GestureRecognizers.Add(tapCloseButton);
-                    global::Xamarin.Forms.TapGestureRecognizer tapSearch = new TapGestureRecognizer();
-                    tapSearch.Tapped += this.OnHomeTapped;
-                    this.homeIcon.GestureRecognizers.Add(tapSearch);
-                    global::Xamarin.Forms.TapGestureRecognizer tapForward = new TapGestureRecognizer();
-                    tapForward.Tapped += this.OnSearchTapped;
-                    this.searchIcon.GestureRecognizers.Add(tapForward);
-                    global::Xamarin.Forms.TapGestureRecognizer tapReload = new TapGestureRecognizer();
-                    tapReload.Tapped += this.OnShareTapped;
-                    this.shareIcon.GestureRecognizers.Add(tapReload);
+                    tapBack.Tapped += this.OnBackTapped;
+                    this.backIcon.GestureRecognizers.Add(tapBack);
                     global::Xamarin.Forms.TapGestureRecognizer tapHome = new TapGestureRecognizer();
-                    tapHome.Tapped += this.OnAccountTapped;
-                    this.accountIcon.GestureRecognizers.Add(tapHome);
-                    global::Xamarin.Forms.TapGestureRecognizer tapMenu = new TapGestureRecognizer();
-                    tapMenu.Tapped += this.OnCartTapped;
-                    this.cartIcon.GestureRecognizers.Add(tapMenu);
-                    global::Xamarin.Forms.TapGestureRecognizer tap = new TapGestureRecognizer();
-                    tap.Tapped += this.OnHelpTapped;
-                    this.helpIcon.GestureRecognizers.Add(tap);
-                    this.closeIcon.GestureRecognizers.Add(tap);
-                    this.searchHintLabel.GestureRecognizers.Add(tap);
+                    tapHome.Tapped += this.OnHomeTapped;
+                    this.homeIcon.GestureRecognizers.Add(tapHome);
+                    global::Xamarin.Forms.TapGestureRecognizer tapSearch = new TapGestureRecognizer();
+                    tapSearch.Tapped += this.OnSearchTapped;
+                    this.searchIcon.GestureRecognizers.Add(tapSearch);
+                    global::Xamarin.Forms.TapGestureRecognizer tapShare = new TapGestureRecognizer();
+                    tapShare.Tapped += this.OnShareTapped;
+                    this.shareIcon.GestureRecognizers.Add(tapShare);
+                    global::Xamarin.Forms.TapGestureRecognizer tapAccount = new TapGestureRecognizer();
+                    tapAccount.Tapped += this.OnAccountTapped;
+                    this.accountIcon.GestureRecognizers.Add(tapAccount);
+                    global::Xamarin.Forms.TapGestureRecognizer tapCart = new TapGestureRecognizer();
+                    tapCart.Tapped += this.OnCartTapped;
+                    this.cartIcon.GestureRecognizers.Add(tapCart);
+                    global::Xamarin.Forms.TapGestureRecognizer tapHelp = new TapGestureRecognizer();
+                    tapHelp.Tapped += this.OnHelpTapped;
+                    this.helpIcon.GestureRecognizers.Add(tapHelp);
+                    this.closeIcon.GestureRecognizers.Add(tapHelp);
+                    this.searchHintLabel.GestureRecognizers.Add(tapHelp);
                     global::Xamarin.Forms.AbsoluteLayout.SetLayoutBounds(this.firstDivider, new global::Xamarin.Forms.Rectangle(0.96, row, 0.3, 0.07));
                     global::Xamarin.Forms.AbsoluteLayout.SetLayoutFlags(this.firstDivider, global::Xamarin.Forms.AbsoluteLayoutFlags.All);
                     global::Xamarin.Forms.AbsoluteLayout.SetLayoutBounds(this.settingsSwitch, new global::Xamarin.Forms.Rectangle(0.96, row, 0.3, 0.05));
@@ -156,7 +156,7 @@ namespace SelsaFen.Views {
             }
         }
 
-        private async void ShowNavigator(object sender, EventArgs e) {
+        private async void ShareCurrentUrl(object sender, EventArgs e) {
             await global::Xamarin.Essentials.Share.RequestAsync(new ShareTextRequest { Text = "Here: " + HybridWebBrowser.CurrentUrl.ToString() });
         }
 
@@ -168,21 +168,21 @@ namespace SelsaFen.Views {
             this.GoBack(false);
         }
 
-        private async Task DisplaySubscriptionMenu() {
+        private async Task ShowMenu() {
             try {
                 if ((HybridWebBrowser.AppMenuData.Departments.Count == 0)) {
                     await this.LoadMenuDataAsync();
                 }
-                System.Collections.Generic.IDictionary<string,object> p = Application.Current.Properties;
-                string mAuthToken = string.Empty;
-                if (p.ContainsKey("UserAuthToken")) {
-                    mAuthToken = p["UserAuthToken"]?.ToString();
+                System.Collections.Generic.IDictionary<string,object> properties = Application.Current.Properties;
+                string authToken = string.Empty;
+                if (properties.ContainsKey(App.UserAuthTokenKey)) {
+                    authToken = properties[App.UserAuthTokenKey]?.ToString();
                 }
-                AppUserAuthenticationResponse cached = new AppUserAuthenticationResponse
+                AppUserAuthenticationResponse authentication = new AppUserAuthenticationResponse
                 {
-                    FirstName = (p.ContainsKey("UserFirstName") ? p["UserFirstName"]?.ToString() : string.Empty),
-                    IsAuthenticated = !(string.IsNullOrEmpty(mAuthToken))};
-                this.UpdateUserMenu(cached);
+                    FirstName = (properties.ContainsKey(App.UserFirstNameKey) ? properties[App.UserFirstNameKey]?.ToString() : string.Empty),
+                    IsAuthenticated = !(string.IsNullOrEmpty(authToken))};
+                this.UpdateUserMenu(authentication);
                 this.ShowMenuItems();
                 if (App.DoAnimations) {
                     await this.footerContent.TranslateTo(0, 0, 200, Easing.Linear);
@@ -206,11 +206,11 @@ namespace SelsaFen.Views {
 
         private async void GetSearchSite() {
             try {
-                int sid;
-                using (SelsaFen.Helpers.ApiRequest greq = new ApiRequest()) {
-                    sid = await greq.Get<int>((App.BaseUrl + "/search/site"));
+                int site;
+                using (SelsaFen.Helpers.ApiRequest request = new ApiRequest()) {
+                    site = await request.Get<int>((App.BaseUrl + "/search/site"));
                 }
-                this.ApplySearchSite(sid);
+                this.ApplySearchSite(site);
             }
             catch (Exception ex) {
                 RollbarHelper.SendRollbarData(ex, null, global::Rollbar.ErrorLevel.Error);

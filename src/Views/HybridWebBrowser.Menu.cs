@@ -15,7 +15,7 @@ namespace SelsaFen.Views
     {
         async void OnMenuButtonTapped(object sender, EventArgs e)
         {
-            await DisplaySubscriptionMenu();
+            await ShowMenu();
         }
 
         void MenuIconTapped(object sender, EventArgs e)
@@ -33,7 +33,7 @@ namespace SelsaFen.Views
             HandleMenuItemSelect(sender);
         }
 
-        // The menu overlay, shown beside the screen for DisplaySubscriptionMenu to slide it in.
+        // The menu overlay, shown beside the screen for ShowMenu to slide it in.
         private void ShowMenuItems()
         {
             footerContent.TranslationX = -Width;
@@ -85,13 +85,13 @@ namespace SelsaFen.Views
         }
 
         // The hidden sub-menu layout that BuildMenu made under the header row of that layout type.
-        private StackLayout u(Type layoutType)
+        private StackLayout GetSubMenuLayout(Type layoutType)
         {
             return leftStack.Children.OfType<ActionLayout>().First(layout => layout.GetType() == layoutType && layout.MenuItemType == MenuItemTypeEnum.ShopByBrandLetterLayout);
         }
 
         // The brand letters, six a row; a letter's tap lists the brands starting with it.
-        private void v(StackLayout layout)
+        private void AddBrandLetters(StackLayout layout)
         {
             StackLayout letterRow = null;
             foreach (var letter in AppMenuData.Brands.Select(brand => brand.DisplayName.Substring(0, 1).ToUpper()).Distinct().OrderBy(letter => letter))
@@ -117,29 +117,29 @@ namespace SelsaFen.Views
                 {
                     foreach (var brandRow in layout.Children.OfType<MenuLabel>().ToList())
                         layout.Children.Remove(brandRow);
-                    w(layout, letter, CurrentIndex);
+                    AddBrandRows(layout, letter, SubMenuFontSize);
                 };
                 letterLabel.GestureRecognizers.Add(tap);
                 letterRow.Children.Add(letterLabel);
             }
         }
 
-        private void w(StackLayout layout, string letter, int size)
+        private void AddBrandRows(StackLayout layout, string letter, int size)
         {
             AddMenuRows(layout, AppMenuData.Brands.Where(brand => brand.DisplayName.StartsWith(letter, StringComparison.OrdinalIgnoreCase)), size);
         }
 
-        private void x(StackLayout layout, int size)
+        private void AddDepartmentRows(StackLayout layout, int size)
         {
             AddMenuRows(layout, AppMenuData.Departments, size);
         }
 
-        private void z(StackLayout layout, int size)
+        private void AddMoreWaysToShopRows(StackLayout layout, int size)
         {
             AddMenuRows(layout, AppMenuData.MoreWaysToShop, size);
         }
 
-        private void aa(StackLayout layout, int size)
+        private void AddMoreWaysToSaveRows(StackLayout layout, int size)
         {
             AddMenuRows(layout, AppMenuData.MoreWaysToSave, size);
         }

@@ -72,7 +72,7 @@ namespace SelsaFen.Views {
                     ImagePathSelected = "settingsiconSelected.png"
                 });
 
-                FirstActionItem = new Models.ActionListItem {
+                ShopByBrandItem = new Models.ActionListItem {
                     State = Enums.MenuItemState.Init,
                     PrimaryActionType = Enums.MenuItemTypeEnum.ShopByBrandHeader,
                     SecondActionType = Enums.MenuItemTypeEnum.SubMenuItem,
@@ -81,7 +81,7 @@ namespace SelsaFen.Views {
                     ImagePath = "downarrow.png",
                 };
 
-                SecondActionItem = new Models.ActionListItem
+                ShopByDepartmentItem = new Models.ActionListItem
                 {
                     State = Enums.MenuItemState.Init,
                     PrimaryActionType = Enums.MenuItemTypeEnum.ShopeByDepartmentHeader,
@@ -91,7 +91,7 @@ namespace SelsaFen.Views {
                     ImagePath = "downarrow.png",
                 };
 
-                ReloadItem = new Models.ActionListItem
+                MoreWaysToShopItem = new Models.ActionListItem
                 {
                     State = Enums.MenuItemState.Init,
                     PrimaryActionType = Enums.MenuItemTypeEnum.MoreWaysToShopHeader,
@@ -101,7 +101,7 @@ namespace SelsaFen.Views {
                     ImagePath = "downarrow.png",
                 };
 
-                ExitItem = new Models.ActionListItem
+                MoreWaysToSaveItem = new Models.ActionListItem
                 {
                     State = Enums.MenuItemState.Init,
                     PrimaryActionType = Enums.MenuItemTypeEnum.MoreWaysToSaveHeader,
@@ -111,10 +111,10 @@ namespace SelsaFen.Views {
                     ImagePath = "downarrow.png",
                 };
 
-                HamburgerMenu.MenuItems.Add(FirstActionItem);
-                HamburgerMenu.MenuItems.Add(SecondActionItem);
-                HamburgerMenu.MenuItems.Add(ReloadItem);
-                HamburgerMenu.MenuItems.Add(ExitItem);
+                HamburgerMenu.MenuItems.Add(ShopByBrandItem);
+                HamburgerMenu.MenuItems.Add(ShopByDepartmentItem);
+                HamburgerMenu.MenuItems.Add(MoreWaysToShopItem);
+                HamburgerMenu.MenuItems.Add(MoreWaysToSaveItem);
 
                 HamburgerMenu.MenuItems.Add(
                     new Models.ActionListItem {
@@ -159,53 +159,53 @@ namespace SelsaFen.Views {
                 foreach (var item in HamburgerMenu.MenuItems)
                 {
                     dynamic contentView = new UIControls.ActionLayout();
-                    dynamic contentView2 = new UIControls.ActionLayout();
+                    dynamic subMenuView = new UIControls.ActionLayout();
 
                     switch (item.PrimaryActionType) {
                         case Enums.MenuItemTypeEnum.ShopByBrandHeader:
                             contentView = new UIControls.ActionDividerLayout();
-                            contentView2 = new UIControls.ActionDividerLayout();
-                            contentView2.MenuItemType = Enums.MenuItemTypeEnum.ShopByBrandHeader;
+                            subMenuView = new UIControls.ActionDividerLayout();
+                            subMenuView.MenuItemType = Enums.MenuItemTypeEnum.ShopByBrandHeader;
                             contentView.MenuItemType = Enums.MenuItemTypeEnum.ShopByBrandHeader;
                             break;
                         case Enums.MenuItemTypeEnum.ShopeByDepartmentHeader:
                             contentView = new UIControls.ActionHeaderLayout();
-                            contentView2 = new UIControls.ActionHeaderLayout();
-                            contentView2.MenuItemType = Enums.MenuItemTypeEnum.ShopeByDepartmentHeader;
+                            subMenuView = new UIControls.ActionHeaderLayout();
+                            subMenuView.MenuItemType = Enums.MenuItemTypeEnum.ShopeByDepartmentHeader;
                             contentView.MenuItemType = Enums.MenuItemTypeEnum.ShopeByDepartmentHeader;
                             break;
                         case Enums.MenuItemTypeEnum.MoreWaysToShopHeader:
                             contentView = new UIControls.ActionFooterLayout();
-                            contentView2 = new UIControls.ActionFooterLayout();
-                            contentView2.MenuItemType = Enums.MenuItemTypeEnum.MoreWaysToShopHeader;
+                            subMenuView = new UIControls.ActionFooterLayout();
+                            subMenuView.MenuItemType = Enums.MenuItemTypeEnum.MoreWaysToShopHeader;
                             contentView.MenuItemType = Enums.MenuItemTypeEnum.MoreWaysToShopHeader;
                             break;
                         case Enums.MenuItemTypeEnum.MoreWaysToSaveHeader:
                             contentView = new UIControls.ActionSectionLayout();
-                            contentView2 = new UIControls.ActionSectionLayout();
-                            contentView2.MenuItemType = Enums.MenuItemTypeEnum.MoreWaysToSaveHeader;
+                            subMenuView = new UIControls.ActionSectionLayout();
+                            subMenuView.MenuItemType = Enums.MenuItemTypeEnum.MoreWaysToSaveHeader;
                             contentView.MenuItemType = Enums.MenuItemTypeEnum.MoreWaysToSaveHeader;
                             break;
                     }
 
-                    contentView2.Orientation = StackOrientation.Vertical;
-                    contentView2.HorizontalOptions = LayoutOptions.FillAndExpand;
-                    contentView2.VerticalOptions = LayoutOptions.StartAndExpand;
-                    contentView2.BackgroundColor = Color.Transparent;
-                    contentView2.Margin = 6;
+                    subMenuView.Orientation = StackOrientation.Vertical;
+                    subMenuView.HorizontalOptions = LayoutOptions.FillAndExpand;
+                    subMenuView.VerticalOptions = LayoutOptions.StartAndExpand;
+                    subMenuView.BackgroundColor = Color.Transparent;
+                    subMenuView.Margin = 6;
 
                     if (App.Current.MainPage.Width >= 700) {
-                        contentView2.Margin = 22;
+                        subMenuView.Margin = 22;
                     } else if (App.Current.MainPage.Width >= 410) {
-                        contentView2.Margin = 8;
+                        subMenuView.Margin = 8;
                     } else if (App.Current.MainPage.Width >= 375) {
-                        contentView2.Margin = 5;
+                        subMenuView.Margin = 5;
                     } else {
-                        contentView2.Margin = 3;
+                        subMenuView.Margin = 3;
                     }
 
-                    contentView2.MenuItemType = Enums.MenuItemTypeEnum.ShopByBrandLetterLayout;
-                    contentView2.IsVisible = false;
+                    subMenuView.MenuItemType = Enums.MenuItemTypeEnum.ShopByBrandLetterLayout;
+                    subMenuView.IsVisible = false;
 
                     contentView.Orientation = StackOrientation.Horizontal;
                     contentView.Spacing = 0;
@@ -239,39 +239,39 @@ namespace SelsaFen.Views {
                         Margin = new Thickness(20, 0, 0, 0),
                         HorizontalTextAlignment = TextAlignment.Start,
                         VerticalTextAlignment = TextAlignment.Center,
-                        FontSize = MediumMargin
+                        FontSize = MenuFontSize
                     };
 
                     if (item.SecondActionType != Enums.MenuItemTypeEnum.SubMenuItem)
                     {
-                        var testStackLayout = (StackLayout)contentView;
+                        var rowLayout = (StackLayout)contentView;
                         menuLabel.Margin = new Thickness(10, 0, 0, 0);
-                        testStackLayout.Children.Add(brandImage);
-                        testStackLayout.Children.Add(menuLabel);
+                        rowLayout.Children.Add(brandImage);
+                        rowLayout.Children.Add(menuLabel);
                     }
                     else
                     {
-                        var testStackLayout = (StackLayout)contentView;
+                        var rowLayout = (StackLayout)contentView;
                         menuLabel.HorizontalTextAlignment = TextAlignment.Start;
                         menuLabel.Margin = new Thickness(10, 0, 0, 0);
                         menuLabel.FontAttributes = FontAttributes.Bold;
-                        testStackLayout.Children.Add(menuLabel);
+                        rowLayout.Children.Add(menuLabel);
                         brandImage.HorizontalOptions = LayoutOptions.EndAndExpand;
                         brandImage.Margin = new Thickness(0, 0, 10, 0);
-                        testStackLayout.Children.Add(brandImage);
+                        rowLayout.Children.Add(brandImage);
                     }
 
                     if (item.DisplayName == "Search")
                     {
-                        var testStackLayout = (StackLayout)contentView;
-                        var absoluteCardLink = new AbsoluteLayout()
+                        var rowLayout = (StackLayout)contentView;
+                        var cartBadge = new AbsoluteLayout()
                         {
                             WidthRequest = 40,
                             HeightRequest = 30,
                             Margin = new Thickness(0, 0, 10, 0),
                             IsVisible = false
                         };
-                        AbsoluteLayoutHost = absoluteCardLink;
+                        CartBadgeLayout = cartBadge;
 
                         var cartImage = new Image()
                         {
@@ -284,7 +284,7 @@ namespace SelsaFen.Views {
                             VerticalOptions = LayoutOptions.Center,
                         };
 
-                        MenuLabelControl = new UIControls.MenuLabel
+                        CartBadgeLabel = new UIControls.MenuLabel
                         {
                             BackgroundColor = Color.Transparent,
                             TextColor = Color.White,
@@ -295,16 +295,16 @@ namespace SelsaFen.Views {
                             VerticalOptions = LayoutOptions.Center,
                             HorizontalTextAlignment = TextAlignment.Center,
                             VerticalTextAlignment = TextAlignment.Center,
-                            FontSize = ContentPadding
+                            FontSize = CartBadgeFontSize
                         };
 
-                        AbsoluteLayoutHost.Children.Add(cartImage);
-                        AbsoluteLayoutHost.Children.Add(MenuLabelControl);
-                        AbsoluteLayoutHost.HorizontalOptions = LayoutOptions.EndAndExpand;
-                        AbsoluteLayoutHost.VerticalOptions = LayoutOptions.Center;
-                        AbsoluteLayoutHost.Margin = new Thickness(0, 0, 10, 0);
+                        CartBadgeLayout.Children.Add(cartImage);
+                        CartBadgeLayout.Children.Add(CartBadgeLabel);
+                        CartBadgeLayout.HorizontalOptions = LayoutOptions.EndAndExpand;
+                        CartBadgeLayout.VerticalOptions = LayoutOptions.Center;
+                        CartBadgeLayout.Margin = new Thickness(0, 0, 10, 0);
 
-                        testStackLayout.Children.Add(AbsoluteLayoutHost);
+                        rowLayout.Children.Add(CartBadgeLayout);
                     }
 
                     contentView.GestureRecognizers.Add(tap);
@@ -312,7 +312,7 @@ namespace SelsaFen.Views {
                     if (item.SecondActionType == Enums.MenuItemTypeEnum.SubMenuItem)
                     {
                         this.leftStack.Children.Add((StackLayout)contentView);
-                        this.leftStack.Children.Add((StackLayout)contentView2);
+                        this.leftStack.Children.Add((StackLayout)subMenuView);
                     }
                     else
                     {
@@ -367,7 +367,7 @@ namespace SelsaFen.Views {
                     Text = "Close",
                     VerticalTextAlignment = TextAlignment.Center,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
-                    FontSize = MediumMargin
+                    FontSize = MenuFontSize
                 };
 
                 HeaderStack.Children.Add(closeImage);

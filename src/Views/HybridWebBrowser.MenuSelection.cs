@@ -82,8 +82,8 @@ namespace SelsaFen.Views
                                 ResetWebViewNav();
 
                                 var platformService = DependencyService.Get<IPlatformService>();
-                                var app_version = platformService.GetVersion();
-                                var settingsPage = new SettingsPage(app_version);
+                                var appVersion = platformService.GetVersion();
+                                var settingsPage = new SettingsPage(appVersion);
                                 Device.BeginInvokeOnMainThread(() =>
                                     {
                                         App.Current.MainPage.Navigation.PushModalAsync(settingsPage);
@@ -152,12 +152,7 @@ namespace SelsaFen.Views
                             await scrollView.ScrollToAsync(scrollView.ScrollX,
                             DependencyService.Get<IDisplayService>().GetMenuScrollToPosition(secondaryItems.Y, pMenuLabel.Height), true);
                     }
-
-                    secondaryItems = null;
                 }
-
-                pMenuLabel = null;
-                image = null;
             }
             catch (Exception pe)
             {

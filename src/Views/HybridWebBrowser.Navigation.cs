@@ -108,17 +108,17 @@ namespace SelsaFen.Views
             var path = CurrentUrl.AbsolutePath.ToLower();
             homeIcon.IsVisible = path != new Uri(App.BaseUrl).AbsolutePath;
             shareIcon.IsVisible = !App.SharePathBlacklist.Any(blacklisted => path.StartsWith(blacklisted));
-            if (AbsoluteLayoutHost == null) return;
-            AbsoluteLayoutHost.IsVisible = CartVolume > 0;
-            MenuLabelControl.Text = CartVolume.ToString();
+            if (CartBadgeLayout == null) return;
+            CartBadgeLayout.IsVisible = CartVolume > 0;
+            CartBadgeLabel.Text = CartVolume.ToString();
         }
 
-        private void WebViewNavigationStarted_Stage1(bool please_hide_myg_menu = false)
+        private void ShowHeader(bool hideSearch = false)
         {
-            LayoutHeader(please_hide_myg_menu ? HeaderType.HeaderNoSearch : HeaderType.FullHeader);
+            LayoutHeader(hideSearch ? HeaderType.HeaderNoSearch : HeaderType.FullHeader);
         }
 
-        private void WebViewNavigationStarted_Stage2()
+        private void HideHeader()
         {
             LayoutHeader(HeaderType.NoHeader);
         }

@@ -16,30 +16,30 @@ namespace SelsaFen.Views
         {
             try
             {
-                if (FirstActionItem?.State == MenuItemState.Init)
+                if (ShopByBrandItem?.State == MenuItemState.Init)
                 {
-                    var _btnPrev = u(typeof(ActionDividerLayout));
-                    _btnPrev.Children.Clear();
-                    v(_btnPrev);
-                    w(_btnPrev, string.Empty, CurrentIndex);
+                    var brandLayout = GetSubMenuLayout(typeof(ActionDividerLayout));
+                    brandLayout.Children.Clear();
+                    AddBrandLetters(brandLayout);
+                    AddBrandRows(brandLayout, string.Empty, SubMenuFontSize);
                 }
-                if (SecondActionItem?.State == MenuItemState.Init)
+                if (ShopByDepartmentItem?.State == MenuItemState.Init)
                 {
-                    var _btnNext = u(typeof(ActionHeaderLayout));
-                    _btnNext.Children.Clear();
-                    x(_btnNext, CurrentIndex);
+                    var departmentLayout = GetSubMenuLayout(typeof(ActionHeaderLayout));
+                    departmentLayout.Children.Clear();
+                    AddDepartmentRows(departmentLayout, SubMenuFontSize);
                 }
-                if (ReloadItem?.State == MenuItemState.Init)
+                if (MoreWaysToShopItem?.State == MenuItemState.Init)
                 {
-                    var _btnPlay = u(typeof(ActionFooterLayout));
-                    _btnPlay.Children.Clear();
-                    z(_btnPlay, CurrentIndex);
+                    var shopLayout = GetSubMenuLayout(typeof(ActionFooterLayout));
+                    shopLayout.Children.Clear();
+                    AddMoreWaysToShopRows(shopLayout, SubMenuFontSize);
                 }
-                if (ExitItem?.State == MenuItemState.Init)
+                if (MoreWaysToSaveItem?.State == MenuItemState.Init)
                 {
-                    var _block_quote = u(typeof(ActionSectionLayout));
-                    _block_quote.Children.Clear();
-                    aa(_block_quote, CurrentIndex);
+                    var saveLayout = GetSubMenuLayout(typeof(ActionSectionLayout));
+                    saveLayout.Children.Clear();
+                    AddMoreWaysToSaveRows(saveLayout, SubMenuFontSize);
                 }
             }
             catch (Exception ex)

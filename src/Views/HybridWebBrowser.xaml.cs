@@ -20,13 +20,13 @@ namespace SelsaFen.Views
 public partial class HybridWebBrowser : ContentPage
 {
     private readonly CancellationTokenSource loadCancellation = new CancellationTokenSource();
-    private int smallMargin = 10;
-    private int mediumMargin = 12;
+    private int subMenuFontSize = 10;
+    private int menuFontSize = 12;
     private int largeMargin = 12;
     private readonly Color headerColor = Color.FromHex("#e0e4e8");
     private readonly Color accentColor = Color.FromHex("#677582");
-    private static Models.AppMenuResult AppMenuData2;
-    private int contentPadding = 16;
+    private static Models.AppMenuResult appMenuData;
+    private int cartBadgeFontSize = 16;
     private static int cachedAlphabetSquareSize;
     private static Uri cachedCurrentUrl;
     private static bool waitingModalHidden;
@@ -39,12 +39,12 @@ public partial class HybridWebBrowser : ContentPage
     private static HeaderType headerKind;
     private MenuLetterLabel menuLetterLabel;
     private HamburgerMenuViewModel hamburgerMenuViewModel;
-    private ActionListItem firstActionItem;
-    private ActionListItem secondActionItem;
-    private ActionListItem thirdActionItem;
-    private ActionListItem fourthActionItem;
-    private AbsoluteLayout absoluteLayout;
-    private MenuLabel menuLabel;
+    private ActionListItem shopByBrandItem;
+    private ActionListItem shopByDepartmentItem;
+    private ActionListItem moreWaysToShopItem;
+    private ActionListItem moreWaysToSaveItem;
+    private AbsoluteLayout cartBadgeLayout;
+    private MenuLabel cartBadgeLabel;
     private Image menuIcon;
     private StackLayout headerStack;
     private bool searchOpen;
@@ -240,7 +240,7 @@ public partial class HybridWebBrowser : ContentPage
         
         #region Global Properties
 
-        public static Models.AppMenuResult AppMenuData { get { return AppMenuData2; } set { AppMenuData2 = value; } }
+        public static Models.AppMenuResult AppMenuData { get { return appMenuData; } set { appMenuData = value; } }
         public static int AlphabetSquareSize { get { return cachedAlphabetSquareSize; } set { cachedAlphabetSquareSize = value; } }
         public static Uri CurrentUrl { get { return cachedCurrentUrl; } set { cachedCurrentUrl = value; } }
         public static bool WaitingModalHidden { get { return waitingModalHidden; } set { waitingModalHidden = value; } }
@@ -254,20 +254,20 @@ public partial class HybridWebBrowser : ContentPage
         private static List<HistoryItem> HistoryItems { get { return historyItems; } }
         private static bool NavigatingBack { get { return navigatingBack; } set { navigatingBack = value; } }
         private static HeaderType HeaderKind { get { return headerKind; } set { headerKind = value; } }
-        private int CurrentIndex { get { return smallMargin; } set { smallMargin = value; } }
-        private int MediumMargin { get { return mediumMargin; } set { mediumMargin = value; } }
+        private int SubMenuFontSize { get { return subMenuFontSize; } set { subMenuFontSize = value; } }
+        private int MenuFontSize { get { return menuFontSize; } set { menuFontSize = value; } }
         private int LargeMargin { get { return largeMargin; } set { largeMargin = value; } }
         private Color HeaderColor { get { return headerColor; } }
         private Color AccentColor { get { return accentColor; } }
         private MenuLetterLabel MenuLetter { get { return menuLetterLabel; } set { menuLetterLabel = value; } }
         private HamburgerMenuViewModel HamburgerMenu { get { return hamburgerMenuViewModel; } set { hamburgerMenuViewModel = value; } }
-        private ActionListItem FirstActionItem { get { return firstActionItem; } set { firstActionItem = value; } }
-        private ActionListItem SecondActionItem { get { return secondActionItem; } set { secondActionItem = value; } }
-        private ActionListItem ReloadItem { get { return thirdActionItem; } set { thirdActionItem = value; } }
-        private ActionListItem ExitItem { get { return fourthActionItem; } set { fourthActionItem = value; } }
-        private AbsoluteLayout AbsoluteLayoutHost { get { return absoluteLayout; } set { absoluteLayout = value; } }
-        private MenuLabel MenuLabelControl { get { return menuLabel; } set { menuLabel = value; } }
-        private int ContentPadding { get { return contentPadding; } set { contentPadding = value; } }
+        private ActionListItem ShopByBrandItem { get { return shopByBrandItem; } set { shopByBrandItem = value; } }
+        private ActionListItem ShopByDepartmentItem { get { return shopByDepartmentItem; } set { shopByDepartmentItem = value; } }
+        private ActionListItem MoreWaysToShopItem { get { return moreWaysToShopItem; } set { moreWaysToShopItem = value; } }
+        private ActionListItem MoreWaysToSaveItem { get { return moreWaysToSaveItem; } set { moreWaysToSaveItem = value; } }
+        private AbsoluteLayout CartBadgeLayout { get { return cartBadgeLayout; } set { cartBadgeLayout = value; } }
+        private MenuLabel CartBadgeLabel { get { return cartBadgeLabel; } set { cartBadgeLabel = value; } }
+        private int CartBadgeFontSize { get { return cartBadgeFontSize; } set { cartBadgeFontSize = value; } }
         private Image MenuIcon { get { return menuIcon; } set { menuIcon = value; } }
         private StackLayout HeaderStack { get { return headerStack; } set { headerStack = value; } }
         private bool IsSearchOpen { get { return searchOpen; } set { searchOpen = value; } }

@@ -33,10 +33,10 @@ namespace SelsaFen.Tests
         [InlineData("login", "")]
         public void TheLoginRouteOfASignedInUserGoesOnToItsTarget(string login, string target)
         {
-            Application.Current.Properties[App.KBN_Metro_Session_Cookie_Name] = "ticket-1";
+            Application.Current.Properties[App.UserAuthTokenKey] = "ticket-1";
             Host.Load(login);
             Host.Until(() => Host.LastLoaded == Host.Server.Url + target, "the login target");
-            Application.Current.Properties.Remove(App.KBN_Metro_Session_Cookie_Name);
+            Application.Current.Properties.Remove(App.UserAuthTokenKey);
             Host.Settle();
         }
 
