@@ -82,6 +82,7 @@ namespace SelsaFen.Tests
         {
             Host.Tap(Host.Control<Image>("helpIcon"));
             Assert.Equal(App.HelpCenterUrl, Host.LastLoaded);
+            Host.Settle();
             Host.Load("brakes"); // back on the site, whose pages the bridge answers
         }
 
