@@ -254,31 +254,31 @@ namespace SelsaFen
 
                 if (url.Contains("https://melbelia.passport.sylelia.com/"))
                 {
-                    url = url.Replace("https://melbelia.passport.sylelia.com/", Constants.INITITIAL_TARGET_URI);
+                    url = url.Replace("https://melbelia.passport.sylelia.com/", Constants.DeepLinkScheme);
                 }
                 else if (url.Contains("https://melbelia.passport2.sylelia.com/"))
                 {
-                    url = url.Replace("https://melbelia.passport2.sylelia.com/", "melbelia://");
+                    url = url.Replace("https://melbelia.passport2.sylelia.com/", Constants.DeepLinkScheme);
                 }
                 else if (url.Contains("pilot.melbelia.passport.sylelia.com"))
                 {
-                    url = url.Replace("https://pilot.melbelia.passport.sylelia.com/", Constants.INITITIAL_TARGET_URI);
+                    url = url.Replace("https://pilot.melbelia.passport.sylelia.com/", Constants.DeepLinkScheme);
                 }
                 else if (url.Contains("http://apps.melbelia.passport.sylelia.com"))
                 {
-                    url = url.Replace("http://apps.melbelia.passport.sylelia.com/", "melbelia://");
+                    url = url.Replace("http://apps.melbelia.passport.sylelia.com/", Constants.DeepLinkScheme);
                 }
                 else if (url.Contains("https://appsdev.melbelia.passport.sylelia.com/"))
                 {
-                    url = url.Replace("https://appsdev.melbelia.passport.sylelia.com/", Constants.INITITIAL_TARGET_URI);
+                    url = url.Replace("https://appsdev.melbelia.passport.sylelia.com/", Constants.DeepLinkScheme);
                 }
                 else if (url.Contains("melbelia://melbelia.passport.sylelia.com/"))
                 {
-                    url = url.Replace("melbelia://melbelia.passport.sylelia.com/", Constants.INITITIAL_TARGET_URI);
+                    url = url.Replace("melbelia://melbelia.passport.sylelia.com/", Constants.DeepLinkScheme);
                 }
                 else if (url.Contains("link.melbelia.example"))
                 {
-                    url = url.Replace("https://link.melbelia.example/", "melbelia://");
+                    url = url.Replace("https://link.melbelia.example/", Constants.DeepLinkScheme);
                 }
                 else if (url.Contains("https://s2.passport2.sylelia.com/"))
                 {
@@ -290,7 +290,7 @@ namespace SelsaFen
                 }
                 else if (uri?.AbsolutePath == "/" && !uri.Host.StartsWith("sylelia"))
                 {
-                    url = Constants.INITITIAL_TARGET_URI;
+                    url = Constants.DeepLinkScheme;
                 }
             }
 

@@ -2,12 +2,11 @@ namespace SelsaFen
 {
     public static class Constants
     {
-        public const string INITITIAL_TARGET_URI = "melbelia://";
         public const string DeepLinkScheme = "melbelia://";
         public const string StartPage = "";
         public const string Manifest = "apps/manifest";
         public const string WikiUrl = "/wiki";
-        public const string AcmeUrl = "s2.passport2.sylelia.com";
+        public const string PassportHost = "s2.passport2.sylelia.com";
         public const string TermsUrl = "/terms";
         public const string KnowledgeNet = "knowledgenet";
         public const string UrlCredentialsRehash = "credentialsrehash";

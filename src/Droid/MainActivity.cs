@@ -223,12 +223,12 @@ namespace SelsaFen.Droid
 
         private bool InitializeAnimations()
         {
-            var ori = Android.Provider.Settings.Global.GetFloat(AppContext.ContentResolver, "window_animation_scale", 1);
-            var transition_ori = Android.Provider.Settings.Global.GetFloat(AppContext.ContentResolver, "transition_animation_scale", 1);
-            var animator_ori = Android.Provider.Settings.Global.GetFloat(AppContext.ContentResolver, "animator_duration_scale", 1);
+            var windowAnimationScale = Android.Provider.Settings.Global.GetFloat(AppContext.ContentResolver, "window_animation_scale", 1);
+            var transitionAnimationScale = Android.Provider.Settings.Global.GetFloat(AppContext.ContentResolver, "transition_animation_scale", 1);
+            var animatorDurationScale = Android.Provider.Settings.Global.GetFloat(AppContext.ContentResolver, "animator_duration_scale", 1);
 
             // Render animations only if all scale settings are above zero
-            if (ori > 0 && transition_ori > 0 && animator_ori > 0) { return true; } else { return false; }
+            if (windowAnimationScale > 0 && transitionAnimationScale > 0 && animatorDurationScale > 0) { return true; } else { return false; }
         }
 
         private static void HandleUnhandledExceptions(object sender, UnhandledExceptionEventArgs e)
@@ -241,11 +241,11 @@ namespace SelsaFen.Droid
             try
             {
                 var builder = new CustomTabsIntent.Builder();
-                var _packagesPackageNameToUse = CustomTabsHelper.GetPackageNameToUse(MainActivity.Instance);
+                var packageName = CustomTabsHelper.GetPackageNameToUse(MainActivity.Instance);
                 builder.SetToolbarColor(Android.Graphics.Color.Rgb(25,118,210));
                 builder.SetShowTitle(true);
                 CustomTabsIntent = builder.Build();
-                CustomTabsIntent.Intent.SetPackage(_packagesPackageNameToUse);
+                CustomTabsIntent.Intent.SetPackage(packageName);
             }
             catch (System.Exception ex)
             {

@@ -101,8 +101,8 @@ namespace SelsaFen.UIControls
 
     internal class ActionLayout : StackLayout
     {
-        private MenuItemTypeEnum actionType;
-        public MenuItemTypeEnum MenuItemType { get => actionType; set => actionType = value; }
+        private MenuItemTypeEnum menuItemType;
+        public MenuItemTypeEnum MenuItemType { get => menuItemType; set => menuItemType = value; }
     }
 
     internal class ActionSectionLayout : ActionLayout

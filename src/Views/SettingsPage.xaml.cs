@@ -15,11 +15,11 @@ namespace SelsaFen.Views
             this.settingsVersionLabel.Text = "Version " + version;
             this.settingsLogoImage.Source = ImageSource.FromStream(() => App.Assembly.GetManifestResourceStream(App.ResourcePrefix + "Assets.Assets.xcassets.garrotor.imageset.garrotorLogo_2018_07_11.png"));
             TapGestureRecognizer settingsProfileImageTap = new TapGestureRecognizer();
-            TapGestureRecognizer milWorldTap = new TapGestureRecognizer();
-            settingsProfileImageTap.Tapped += milWorldTapped;
-            milWorldTap.Tapped += settingsProfileImageTapped;
+            TapGestureRecognizer settingsLogoImageTap = new TapGestureRecognizer();
+            settingsProfileImageTap.Tapped += AboutTapped;
+            settingsLogoImageTap.Tapped += CloseTapped;
             this.settingsProfileImageStack.GestureRecognizers.Add(settingsProfileImageTap);
-            settingsLogoImage.GestureRecognizers.Add(milWorldTap);
+            settingsLogoImage.GestureRecognizers.Add(settingsLogoImageTap);
 
             try
             { 
@@ -58,12 +58,12 @@ namespace SelsaFen.Views
             DependencyService.Get<SelsaFen.Interfaces.IUrbanAirshipService>().OverrideNotificationsEnabled();
         }
 
-        void settingsProfileImageTapped(object sender, EventArgs e)
+        void CloseTapped(object sender, EventArgs e)
         {
             Navigation?.PopModalAsync(false);
         }
 
-        void milWorldTapped(object sender, EventArgs e)
+        void AboutTapped(object sender, EventArgs e)
         {
             App.HybridWebBrowser.ShowAboutModal();
         }

@@ -11,10 +11,8 @@ namespace SelsaFen.Droid.Services
   {
     public HtmlWebViewSource GetLoaderContent()
     {
-      string jsStr = string.Empty;
-      string jsContent;
-      using var  reader_s1 = new StreamReader( MainActivity.Instance.Assets.Open( "scripts/jsLoader.js" ) );
-      jsContent = reader_s1.ReadToEnd();
+      using var reader = new StreamReader( MainActivity.Instance.Assets.Open( "scripts/jsLoader.js" ) );
+      var jsContent = reader.ReadToEnd();
 
       var webViewSource = new HtmlWebViewSource
       {

@@ -20,7 +20,7 @@ namespace SelsaFen.Droid.Services
 
   public class CookieCollectionService : ICookieCollectionService
   {
-    private readonly object _preLock = new object();
+    private readonly object _syncLock = new object();
 
     public List<Cookie> GetCookieCollection(string url)
     {
@@ -41,11 +41,11 @@ namespace SelsaFen.Droid.Services
       {
         AppMenuData.IsAuthenticated = false;
         AppMenuData.FirstName = string.Empty;
-        List<Cookie> newCookieContainer = CookieHelper.GetAllCookies(ApiRequest.MyCookieContainer);
+        List<Cookie> savedCookies = CookieHelper.GetAllCookies(ApiRequest.MyCookieContainer);
         ApiRequest.MyCookieContainer = new CookieContainer();
         Android.Webkit.CookieManager.Instance.RemoveAllCookie();
 
-        foreach( Cookie c in newCookieContainer )
+        foreach( Cookie c in savedCookies )
         {
           if (App.RemoveSessionCookieNameList.Contains(c.Name.Trim().ToLower(), StringComparer.OrdinalIgnoreCase)) continue;
           ApiRequest.MyCookieContainer.Add( c );
@@ -66,7 +66,7 @@ namespace SelsaFen.Droid.Services
     {
       try
       {
-        lock( _preLock )
+        lock( _syncLock )
         {
           SyncCookies( SyncTypeEnum.UpdateApi );
         }
@@ -81,7 +81,7 @@ namespace SelsaFen.Droid.Services
     {
       try
       {
-        lock( _preLock )
+        lock( _syncLock )
         {
           SyncCookies( SyncTypeEnum.UpdateNative );
         }
@@ -135,7 +135,7 @@ namespace SelsaFen.Droid.Services
       }
     }
 
-    private static Cookie FixCookie( Cookie c)
+    private static Cookie ExpireCookie( Cookie c)
     {
       try
       {
@@ -190,7 +190,7 @@ namespace SelsaFen.Droid.Services
         //sync cookies with domain baseCookieDomain
         foreach ( Cookie c in cookieCollection )
         {
-          var cc = cookieCollection.Where( cookie => cookie.Name.Trim().ToLower() == c.Name.Trim().ToLower() ).ToList();
+          var sameNameCookies = cookieCollection.Where( cookie => cookie.Name.Trim().ToLower() == c.Name.Trim().ToLower() ).ToList();
           c.Name = c.Name.Trim();
           if ( c.Domain.ToLower().Contains( App.BaseDomain ) )
             c.Domain = App.BaseCookieDomain;
@@ -209,15 +209,15 @@ namespace SelsaFen.Droid.Services
             Application.Current.SavePropertiesAsync().ConfigureAwait(false);
           }
 
-          foreach ( Cookie cx in cc )
+          foreach ( Cookie sameNameCookie in sameNameCookies )
           {
-            var cy = FixCookie( cx );
-            ApiRequest.MyCookieContainer.Add( cy );
+            var expiredCookie = ExpireCookie( sameNameCookie );
+            ApiRequest.MyCookieContainer.Add( expiredCookie );
           }
 
           if (!App.AllowedCookiesDomainList.Any( allowed => allowed.Contains( cFinal.Domain.ToLower() ) ))
           {
-            cFinal = FixCookie(cFinal);
+            cFinal = ExpireCookie(cFinal);
           }
 
           ApiRequest.MyCookieContainer.Add( cFinal );
@@ -230,12 +230,12 @@ namespace SelsaFen.Droid.Services
           Android.Webkit.CookieManager.Instance.SetCookie(App.BaseCookieDomain, cFinal.ToString());
         }
 
-        string s = Android.Webkit.CookieManager.Instance.GetCookie(App.BaseCookieDomain);
-        List<Cookie> cookieCollection2 = CookieHelper.GetAllCookiesFromHeader(s, App.BaseCookieDomain, false);
+        string nativeCookieHeader = Android.Webkit.CookieManager.Instance.GetCookie(App.BaseCookieDomain);
+        List<Cookie> nativeCookies = CookieHelper.GetAllCookiesFromHeader(nativeCookieHeader, App.BaseCookieDomain, false);
 
-        foreach ( Cookie c2 in cookieCollection2 )
+        foreach ( Cookie c2 in nativeCookies )
         {
-          var cc2 = cookieCollection2.Where( cookie => cookie.Name.Trim().ToLower() == c2.Name.Trim().ToLower() ).ToList();
+          var sameNameNativeCookies = nativeCookies.Where( cookie => cookie.Name.Trim().ToLower() == c2.Name.Trim().ToLower() ).ToList();
           if ( c2.Domain.ToLower().Contains( App.BaseDomain ) )
             c2.Domain = App.BaseCookieDomain;
 
@@ -247,15 +247,15 @@ namespace SelsaFen.Droid.Services
             Domain=App.BaseCookieDomain
           };
 
-          foreach ( Cookie cx2 in cc2 )
+          foreach ( Cookie sameNameNativeCookie in sameNameNativeCookies )
           {
-            var cy2 = FixCookie( cx2 );
-            Android.Webkit.CookieManager.Instance.SetCookie( App.BaseCookieDomain , cy2.ToString() );
+            var expiredNativeCookie = ExpireCookie( sameNameNativeCookie );
+            Android.Webkit.CookieManager.Instance.SetCookie( App.BaseCookieDomain , expiredNativeCookie.ToString() );
           }
 
           if ( !App.AllowedCookiesDomainList.Any( allowed => allowed.Contains( cFinal.Domain.ToLower() ) ) )
           {
-            cFinal = FixCookie( cFinal );
+            cFinal = ExpireCookie( cFinal );
           }
 
           Android.Webkit.CookieManager.Instance.SetCookie( App.BaseCookieDomain, cFinal.ToString());
@@ -333,8 +333,8 @@ namespace SelsaFen.Droid.Services
 
       try
       {
-        var cChannelId = new Cookie { Name = "UON_GA_CID" , Value = channelId , Domain = App.BaseCookieDomain };
-        SetCookie( cChannelId );
+        var channelCookie = new Cookie { Name = "UON_GA_CID" , Value = channelId , Domain = App.BaseCookieDomain };
+        SetCookie( channelCookie );
       }
       catch( Exception err )
       {

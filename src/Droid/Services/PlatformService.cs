@@ -335,7 +335,7 @@ namespace SelsaFen.Droid.Services
 
         public void OpenSettings()
         {
-            ((Android.App.Activity)MainActivity.Instance).StartActivityForResult(new Intent(Android.Provider.Settings.ActionSettings), 0);
+            MainActivity.Instance.StartActivityForResult(new Intent(Android.Provider.Settings.ActionSettings), 0);
         }
         #endregion
 
@@ -343,10 +343,10 @@ namespace SelsaFen.Droid.Services
 
         public void SendAppToBackground()
         {
-            var updateDetails = new Intent("android.intent.action.MAIN");
-            updateDetails.AddCategory("android.intent.category.HOME");
-            updateDetails.SetFlags(ActivityFlags.NewTask);
-            Android.App.Application.Context.StartActivity(updateDetails);
+            var homeIntent = new Intent("android.intent.action.MAIN");
+            homeIntent.AddCategory("android.intent.category.HOME");
+            homeIntent.SetFlags(ActivityFlags.NewTask);
+            Android.App.Application.Context.StartActivity(homeIntent);
         }
 
         static bool DeleteFile(File fi)

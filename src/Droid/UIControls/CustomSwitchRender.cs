@@ -12,7 +12,7 @@ namespace SelsaFen.Droid.UIControls
 {
   public class CustomSwitchRender : SwitchRenderer
   {
-    readonly Color onColor = new Color( 197 , 197 , 197 );
+    readonly Color offThumbColor = new Color( 197 , 197 , 197 );
 
     readonly Color onThumbColor = new Color( 22 , 107 , 197 );
     readonly Color onTrackColor = new Color( 22 , 107 , 197 );
@@ -33,7 +33,7 @@ namespace SelsaFen.Droid.UIControls
       try
       {
         if( Control != null )
-          ( ( Switch ) Control ).CheckedChange -= OnToggledEvent;
+          Control.CheckedChange -= OnToggledEvent;
         base.Dispose( disposing );
       }
       catch( Exception e )
@@ -57,11 +57,11 @@ namespace SelsaFen.Droid.UIControls
           }
           else
           {
-            Control.ThumbDrawable.SetColorFilter( onColor , PorterDuff.Mode.SrcAtop );
+            Control.ThumbDrawable.SetColorFilter( offThumbColor , PorterDuff.Mode.SrcAtop );
             Control.TrackDrawable.SetColorFilter( offTrackColor , PorterDuff.Mode.SrcAtop );
           }
 
-          ( ( Switch ) Control ).CheckedChange += OnToggledEvent;
+          Control.CheckedChange += OnToggledEvent;
         }
       }
       catch( Exception exception )
@@ -74,9 +74,7 @@ namespace SelsaFen.Droid.UIControls
     {
       try
       {
-        var args = new Xamarin.Forms.ToggledEventArgs( e.IsChecked );
-        var formsSwitch = Element;
-        formsSwitch.IsToggled = Control.Checked;
+        Element.IsToggled = Control.Checked;
         if( Control.Checked )
         {
           Control.ThumbDrawable.SetColorFilter( onThumbColor , PorterDuff.Mode.SrcAtop );
@@ -84,7 +82,7 @@ namespace SelsaFen.Droid.UIControls
         }
         else
         {
-          Control.ThumbDrawable.SetColorFilter( onColor , PorterDuff.Mode.SrcAtop );
+          Control.ThumbDrawable.SetColorFilter( offThumbColor , PorterDuff.Mode.SrcAtop );
           Control.TrackDrawable.SetColorFilter( offTrackColor , PorterDuff.Mode.SrcAtop );
         }
       }

@@ -15,7 +15,6 @@ using Rollbar;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using Activity = Android.App.Activity;
 using HybridWebView = SelsaFen.UIControls.HybridWebView;
 using WebView = Android.Webkit.WebView;
 
@@ -63,7 +62,7 @@ namespace SelsaFen.Droid.UIControls
             {
                 if (MainActivity.Instance != null)
                 {
-		            ((Activity) MainActivity.Instance).RunOnUiThread (() =>
+		            MainActivity.Instance.RunOnUiThread (() =>
 		            {
                         WebView webView = MyWebViewInstance;
                         if (webView != null)
@@ -126,13 +125,13 @@ namespace SelsaFen.Droid.UIControls
 
                     MyWebViewInstance = new WebView(Context);
 
-                    var httpLog = new MyWebChromeClient(MyWebViewInstance);
-                    MyWebViewInstance.SetWebChromeClient(httpLog);
-                    MyWebViewInstance.AddJavascriptInterface(httpLog, "HTMLOUT");
+                    var chromeClient = new MyWebChromeClient(MyWebViewInstance);
+                    MyWebViewInstance.SetWebChromeClient(chromeClient);
+                    MyWebViewInstance.AddJavascriptInterface(chromeClient, "HTMLOUT");
 
-                    var httpWebViewClient = new MyWebViewClient();
-                    httpWebViewClient.OnPageCompleted += (sender, args) => currentRenderer.OnPageCompleted(sender, args);
-					httpWebViewClient.OnPageInit += (sender, args) => currentRenderer.OnPageInit(sender, args);
+                    var webViewClient = new MyWebViewClient();
+                    webViewClient.OnPageCompleted += (sender, args) => currentRenderer.OnPageCompleted(sender, args);
+					webViewClient.OnPageInit += (sender, args) => currentRenderer.OnPageInit(sender, args);
 
                     MyWebViewInstance.Settings.JavaScriptEnabled = true;
                     MyWebViewInstance.Settings.JavaScriptCanOpenWindowsAutomatically = true;
@@ -158,7 +157,7 @@ namespace SelsaFen.Droid.UIControls
                     // Performannce
                     MyWebViewInstance.SetLayerType(LayerType.Hardware, null);
 
-                    MyWebViewInstance.SetWebViewClient(httpWebViewClient);
+                    MyWebViewInstance.SetWebViewClient(webViewClient);
 
                     FormsAppCompatActivity.BackPressed += BackButtonPressed;
                 }
@@ -205,8 +204,7 @@ namespace SelsaFen.Droid.UIControls
                 if (e.OldElement != null)
                 {
                     Control.RemoveJavascriptInterface("jsBridge");
-                    HybridWebView hwb = e.OldElement as HybridWebView;
-                    hwb.Cleanup();
+                    e.OldElement.Cleanup();
                 }
 
                 if (e.NewElement != null)
@@ -233,7 +231,7 @@ namespace SelsaFen.Droid.UIControls
             {
                 var thread = new System.Threading.Thread(() =>
                 {
-                    ((Activity)MainActivity.Instance).RunOnUiThread(async () =>
+                    MainActivity.Instance.RunOnUiThread(async () =>
                     {
                         await App.HybridWebBrowser.TransformHeader(DependencyService.Get<IWebBrowserService>().GetCurrentUrl());
                     });
@@ -303,25 +301,25 @@ namespace SelsaFen.Droid.UIControls
             return true;
         }
 
-        void OnPageInit(object sender, OnPageInitEventArgs ose)
+        void OnPageInit(object sender, OnPageInitEventArgs args)
         {
             try
             {
-                PageUrl = ose?.Url;
-                if (ose?.Url != null && ose.Url.AbsoluteUri.ToLower().Contains(Constants.WikiUrl) || ose?.Url != null && ose.Url.AbsoluteUri.ToLower().Contains(Constants.Manifest))
+                PageUrl = args?.Url;
+                if (args?.Url != null && args.Url.AbsoluteUri.ToLower().Contains(Constants.WikiUrl) || args?.Url != null && args.Url.AbsoluteUri.ToLower().Contains(Constants.Manifest))
                 {
                     MyWebViewInstance.SetLayerType(LayerType.Hardware, null);
                 }
-                else if (ose?.Url != null && ose.Url.AbsoluteUri.ToLower().Contains(Constants.AcmeUrl) && !string.IsNullOrWhiteSpace(ose.Url.Query))
+                else if (args?.Url != null && args.Url.AbsoluteUri.ToLower().Contains(Constants.PassportHost) && !string.IsNullOrWhiteSpace(args.Url.Query))
                 {
-                    MyWebViewInstance.LoadUrl($"{Constants.DeepLinkScheme}{ose.Url.Query}");
+                    MyWebViewInstance.LoadUrl($"{Constants.DeepLinkScheme}{args.Url.Query}");
                 }
-                else if (ose?.Url != null && ose.Url.AbsolutePath == Constants.TermsUrl && !ose.Url.Host.ToLower().Contains(Constants.KnowledgeNet) && !ose.Url.PathAndQuery.ToLower().Contains(Constants.UrlCredentialsRehash))
+                else if (args?.Url != null && args.Url.AbsolutePath == Constants.TermsUrl && !args.Url.Host.ToLower().Contains(Constants.KnowledgeNet) && !args.Url.PathAndQuery.ToLower().Contains(Constants.UrlCredentialsRehash))
                 {
                     MyWebViewInstance.LoadUrl(App.BaseUrl + Constants.Manifest);
                 }
 
-                Element.PageInit(ose);
+                Element.PageInit(args);
             }
             catch (Exception ex)
             {

@@ -19,7 +19,7 @@ namespace SelsaFen.Droid.UIControls
     {
         #region -- Member Variables -
 
-        private readonly WebView _activityVideoView;
+        private readonly WebView _baseWebView;
         private bool _customViewShowing;
         private FrameLayout _videoViewContainer;
         private ICustomViewCallback _customViewCallback;
@@ -28,9 +28,9 @@ namespace SelsaFen.Droid.UIControls
 
         #region -- Constructor ---
 
-        public MyWebChromeClient(WebView activityVideoView)
+        public MyWebChromeClient(WebView baseWebView)
         {
-            _activityVideoView = activityVideoView;
+            _baseWebView = baseWebView;
             _customViewShowing = false;
         }
 
@@ -40,7 +40,7 @@ namespace SelsaFen.Droid.UIControls
 
         private WebView BaseWebView
         {
-            get { return _activityVideoView; }
+            get { return _baseWebView; }
         }
 
         private bool CustomViewShowing
@@ -170,15 +170,15 @@ namespace SelsaFen.Droid.UIControls
             {
                 if (_customViewShowing)
                 {
-                    MainActivity.Instance.RunOnUiThread(EnableBaseWebView);
-                    MainActivity.Instance.RunOnUiThread(RemoveVideView);
+                    MainActivity.Instance.RunOnUiThread(HideBaseWebView);
+                    MainActivity.Instance.RunOnUiThread(RemoveVideoView);
                     MainActivity.Instance.RunOnUiThread(ResetVisibility);
                     var callback = _customViewCallback;
                     MainActivity.Instance.RunOnUiThread(() => callback?.OnCustomViewHidden());
 
                     MainActivity.Instance.RunOnUiThread(() => MainActivity.Instance.RequestedOrientation = ScreenOrientation.Portrait);
 
-                    new Thread(HandlePath).Start();
+                    new Thread(RefreshHeader).Start();
 
                     _customViewShowing = false;
                 }
@@ -225,12 +225,12 @@ namespace SelsaFen.Droid.UIControls
             OnError();
         }
 
-        private void EnableBaseWebView()
+        private void HideBaseWebView()
         {
             BaseWebView.Visibility = ViewStates.Invisible;
         }
 
-        private void RemoveVideView()
+        private void RemoveVideoView()
         {
             BaseWebView.RemoveView(VideoViewContainer);
             VideoViewContainer = null;
@@ -241,7 +241,7 @@ namespace SelsaFen.Droid.UIControls
             BaseWebView.Visibility = ViewStates.Visible;
         }
 
-        private void HandlePath()
+        private void RefreshHeader()
         {
             MainActivity.Instance.RunOnUiThread(async () =>
             {
