@@ -151,15 +151,15 @@ namespace SelsaFen.Views
             AbsoluteLayout.SetLayoutFlags(webView, AbsoluteLayoutFlags.All);
             layout.Children.Add(webView);
 
-            footerContent = new ContentView
+            menuOverlay = new ContentView
             {
                 AutomationId = StringLookup.a("", 60686),
                 IsVisible = ToVisibility(StringLookup.a("", 62744)),
                 BackgroundColor = Color.FromHex("#C0808080"),
                 Padding = new Thickness(0)
             };
-            AbsoluteLayout.SetLayoutBounds(footerContent, new Rectangle(0, 1, 1, 1));
-            AbsoluteLayout.SetLayoutFlags(footerContent, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutBounds(menuOverlay, new Rectangle(0, 1, 1, 1));
+            AbsoluteLayout.SetLayoutFlags(menuOverlay, AbsoluteLayoutFlags.All);
 
             rootGrid = new Grid
             {
@@ -253,8 +253,8 @@ namespace SelsaFen.Views
                 BackgroundColor = Color.Transparent,
                 Content = rootGrid
             };
-            footerContent.Content = scrollView;
-            layout.Children.Add(footerContent);
+            menuOverlay.Content = scrollView;
+            layout.Children.Add(menuOverlay);
 
             Content = layout;
         }

@@ -185,11 +185,11 @@ namespace SelsaFen.Views {
                 this.UpdateUserMenu(authentication);
                 this.ShowMenuItems();
                 if (App.DoAnimations) {
-                    await this.footerContent.TranslateTo(0, 0, 200, Easing.Linear);
+                    await this.menuOverlay.TranslateTo(0, 0, 200, Easing.Linear);
                 }
                 else {
-                    this.footerContent.TranslationX = 0;
-                    this.footerContent.TranslationY = 0;
+                    this.menuOverlay.TranslationX = 0;
+                    this.menuOverlay.TranslationY = 0;
                 }
                 if (App.DoAnimations) {
                     global::Xamarin.Forms.Animation resize = new global::Xamarin.Forms.Animation(this.SetPlaceholderWidth, this.MenuIcon.WidthRequest, (this.leftStack.Width / 2) - 10);

@@ -20,12 +20,12 @@ namespace SelsaFen.Views
 
         void MenuIconTapped(object sender, EventArgs e)
         {
-            ResetWebViewNav();
+            CloseMenu();
         }
 
         void CloseMenuTapped(object sender, EventArgs e)
         {
-            ResetWebViewNav();
+            CloseMenu();
         }
 
         void ItemSelected(object sender, EventArgs e)
@@ -36,19 +36,19 @@ namespace SelsaFen.Views
         // The menu overlay, shown beside the screen for ShowMenu to slide it in.
         private void ShowMenuItems()
         {
-            footerContent.TranslationX = -Width;
-            footerContent.IsVisible = true;
+            menuOverlay.TranslationX = -Width;
+            menuOverlay.IsVisible = true;
         }
 
-        private async void ResetWebViewNav()
+        private async void CloseMenu()
         {
             try
             {
                 if (App.DoAnimations)
-                    await footerContent.TranslateTo(-Width, 0, 200, Easing.Linear);
+                    await menuOverlay.TranslateTo(-Width, 0, 200, Easing.Linear);
                 else
-                    footerContent.TranslationX = -Width;
-                footerContent.IsVisible = false;
+                    menuOverlay.TranslationX = -Width;
+                menuOverlay.IsVisible = false;
             }
             catch (Exception ex)
             {

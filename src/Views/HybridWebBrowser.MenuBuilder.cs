@@ -216,7 +216,7 @@ namespace SelsaFen.Views {
                     var tap = new TapGestureRecognizer();
                     tap.Tapped += ItemSelected;
                     
-                    var brandImage = new Image {
+                    var itemImage = new Image {
                         Source = ImageSource.FromStream(() => {
                             return this.GetType().GetTypeInfo().Assembly.GetManifestResourceStream($"SelsaFen.Images.{ item.ImagePathSelected ?? item.ImagePath}");
                         }) ,
@@ -225,8 +225,8 @@ namespace SelsaFen.Views {
                         VerticalOptions = LayoutOptions.FillAndExpand
                     };
 
-                    brandImage.BackgroundColor = Color.White;
-                    brandImage.HeightRequest = 30;
+                    itemImage.BackgroundColor = Color.White;
+                    itemImage.HeightRequest = 30;
 
                     var menuLabel = new UIControls.MenuLabel
                     {
@@ -246,7 +246,7 @@ namespace SelsaFen.Views {
                     {
                         var rowLayout = (StackLayout)contentView;
                         menuLabel.Margin = new Thickness(10, 0, 0, 0);
-                        rowLayout.Children.Add(brandImage);
+                        rowLayout.Children.Add(itemImage);
                         rowLayout.Children.Add(menuLabel);
                     }
                     else
@@ -256,9 +256,9 @@ namespace SelsaFen.Views {
                         menuLabel.Margin = new Thickness(10, 0, 0, 0);
                         menuLabel.FontAttributes = FontAttributes.Bold;
                         rowLayout.Children.Add(menuLabel);
-                        brandImage.HorizontalOptions = LayoutOptions.EndAndExpand;
-                        brandImage.Margin = new Thickness(0, 0, 10, 0);
-                        rowLayout.Children.Add(brandImage);
+                        itemImage.HorizontalOptions = LayoutOptions.EndAndExpand;
+                        itemImage.Margin = new Thickness(0, 0, 10, 0);
+                        rowLayout.Children.Add(itemImage);
                     }
 
                     if (item.DisplayName == "Search")

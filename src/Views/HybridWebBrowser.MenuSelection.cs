@@ -41,7 +41,7 @@ namespace SelsaFen.Views
                             {
                                 try
                                 {
-                                    ResetWebViewNav();
+                                    CloseMenu();
                                     DependencyService.Get<IWebBrowserService>().OpenCustomTab("https://community.example/support-7");
                                 }
                                 catch (Exception pe)
@@ -55,20 +55,20 @@ namespace SelsaFen.Views
                             }
 
                             await System.Threading.Tasks.Task.Delay(100);
-                            ResetWebViewNav();
+                            CloseMenu();
                             break;
 
                         case MenuItemTypeEnum.InAppFunction:
                             if (pMenuLabel.ActionListItem.NavigateUrl == "INBOX_URL")
                             {
-                                ResetWebViewNav();
+                                CloseMenu();
                                 await System.Threading.Tasks.Task.Delay(500);
 
                                 DependencyService.Get<IUrbanAirshipService>().ShowInbox();
                             }
                             else if (pMenuLabel.ActionListItem.NavigateUrl == "Search")
                             {
-                                ResetWebViewNav();
+                                CloseMenu();
                                 OpenSearch();
                             }
 
@@ -79,7 +79,7 @@ namespace SelsaFen.Views
                             {
 
                                 await System.Threading.Tasks.Task.Delay(100);
-                                ResetWebViewNav();
+                                CloseMenu();
 
                                 var platformService = DependencyService.Get<IPlatformService>();
                                 var appVersion = platformService.GetVersion();
@@ -148,7 +148,7 @@ namespace SelsaFen.Views
 
                     if (secondaryItems != null && secondaryItems.Y > 0 && pMenuLabel.ActionListItem.State == MenuItemState.Open)
                     {
-                        var scrollView = ((CustomScrollView)footerContent.Content);
+                        var scrollView = ((CustomScrollView)menuOverlay.Content);
                             await scrollView.ScrollToAsync(scrollView.ScrollX,
                             DependencyService.Get<IDisplayService>().GetMenuScrollToPosition(secondaryItems.Y, pMenuLabel.Height), true);
                     }
@@ -174,7 +174,7 @@ namespace SelsaFen.Views
                             NavigateToUrlTapCommand(App.BaseUrl + menuLabel.ActionListItem.NavigateUrl);
 
                             await System.Threading.Tasks.Task.Delay(100);
-                            ResetWebViewNav();
+                            CloseMenu();
                             break;
                     }
                 }

@@ -18,7 +18,7 @@ namespace SelsaFen.Views
         private CustomSwitch settingsSwitch;
         private HybridWebView hybridWebView;
         private WebView webView;
-        private ContentView footerContent;
+        private ContentView menuOverlay;
         private Grid rootGrid;
         private RowDefinition headerRow;
         private ColumnDefinition firstColumn, secondColumn;

@@ -69,7 +69,7 @@ public partial class HybridWebBrowser : ContentPage
                 var backTap = new TapGestureRecognizer();
                 backTap.Tapped += OnBackTapped;
                 backButtonStack.GestureRecognizers.Add(backTap);
-                footerContent.GestureRecognizers.Add(backTap);
+                menuOverlay.GestureRecognizers.Add(backTap);
                 
                 var secondMenuTap = new TapGestureRecognizer();
                 secondMenuTap.Tapped += OnSecondMenuTapped;

@@ -58,14 +58,14 @@ namespace SelsaFen.Views
             {
                 lblBackToApp.TextColor = Color.Gray;
                 await Application.Current.MainPage.Navigation.PopModalAsync();
-                var webview = DependencyService.Get<IPlatformService>().GetWebViewSupport();
-                if (webview != WebViewSupportEnum.Supported)
+                var webViewSupport = DependencyService.Get<IPlatformService>().GetWebViewSupport();
+                if (webViewSupport != WebViewSupportEnum.Supported)
                 {
                     DependencyService.Get<IWebBrowserService>().StopLoading();
                     App.OverloadBackButton = true;
                     App.OverloadDefaultURL = true;
                     App.IsModalShowing = true;
-                    DependencyService.Get<IPlatformService>().ShowUnsupportedWebviewPrompt(webview);
+                    DependencyService.Get<IPlatformService>().ShowUnsupportedWebviewPrompt(webViewSupport);
                 }
                 else
                 {

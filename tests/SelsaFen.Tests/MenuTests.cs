@@ -8,7 +8,7 @@ namespace SelsaFen.Tests
 {
     public class MenuTests : AppTest
     {
-        internal static ContentView Menu => Host.Control<ContentView>("footerContent");
+        internal static ContentView Menu => Host.Control<ContentView>("menuOverlay");
 
         internal static MenuLabel Row(string text) => Host.Control<StackLayout>("leftStack").Descendants().OfType<MenuLabel>().First(label => label.Text == text);
 

@@ -11,7 +11,7 @@ using Context = Android.Content.Context;
 
 namespace SelsaFen.Tests
 {
-    // Jobs 8-11: the Settings page and the offline, low-storage and unsupported web view screens.
+    // The Settings page and the offline, low-storage and unsupported web view screens.
     public class ScreenTests : AppTest, System.IDisposable
     {
         static INavigation Navigation => Application.Current.MainPage.Navigation;

@@ -310,7 +310,7 @@ public class PlatformServiceTests : ServiceTest
         Assert.True(IPAddress.TryParse(Service<INetworkService>().GetIpAddress(), out _));
         Assert.Equal(50, Host.Control<Forms.StackLayout>("rightStack").HeightRequest);
         var rows = Host.Control<Forms.StackLayout>("leftStack").Children;
-        var scroll = (Forms.ScrollView)Host.Control<Forms.ContentView>("footerContent").Content;
+        var scroll = (Forms.ScrollView)Host.Control<Forms.ContentView>("menuOverlay").Content;
         Forms.Label Label(string text) => rows.OfType<Forms.StackLayout>().SelectMany(r => r.Children).OfType<Forms.Label>().First(l => l.Text == text);
         var header = Label("Shop By Brand");
         var row = header.Parent as Forms.View;
