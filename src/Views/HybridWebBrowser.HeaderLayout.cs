@@ -22,8 +22,8 @@ namespace SelsaFen.Views {
 
         private async void LayoutObjectsAsync() {
             try {
-                if ((HybridWebBrowser.NavigatingBack == false)) {
-                    HybridWebBrowser.NavigatingBack = true;
+                if ((HybridWebBrowser.ObjectsLaidOut == false)) {
+                    HybridWebBrowser.ObjectsLaidOut = true;
                     this.hybridWebView.WidthRequest = this.Width;
                     this.firstColumn.Width = System.Convert.ToInt32((0.6 * this.Width));
                     double row = 0.03;

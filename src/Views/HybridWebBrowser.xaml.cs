@@ -35,7 +35,7 @@ public partial class HybridWebBrowser : ContentPage
     private static Uri lastNavigatedUrl;
     private static string pageHeaderText;
     private static readonly List<HistoryItem> historyItems = new List<HistoryItem>();
-    private static bool navigatingBack;
+    private static bool objectsLaidOut;
     private static HeaderType headerKind;
     private MenuLetterLabel menuLetterLabel;
     private HamburgerMenuViewModel hamburgerMenuViewModel;
@@ -252,7 +252,7 @@ public partial class HybridWebBrowser : ContentPage
         private static Uri LastNavigatedUrl { get { return lastNavigatedUrl; } set { lastNavigatedUrl = value; } }
         private static string PageHeaderText { get { return pageHeaderText; } set { pageHeaderText = value; } }
         private static List<HistoryItem> HistoryItems { get { return historyItems; } }
-        private static bool NavigatingBack { get { return navigatingBack; } set { navigatingBack = value; } }
+        private static bool ObjectsLaidOut { get { return objectsLaidOut; } set { objectsLaidOut = value; } }
         private static HeaderType HeaderKind { get { return headerKind; } set { headerKind = value; } }
         private int SubMenuFontSize { get { return subMenuFontSize; } set { subMenuFontSize = value; } }
         private int MenuFontSize { get { return menuFontSize; } set { menuFontSize = value; } }
